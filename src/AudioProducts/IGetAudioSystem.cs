@@ -1,0 +1,7 @@
+namespace GARDENIA.AudioProducts
+{
+    public interface IGetAudioSystem
+    {
+        AudioSystem GetAudioSystem();
+    }
+}
