@@ -50,5 +50,6 @@ namespace GARDENIA.Core
         EffectVolumeChanged,
         StartSaveMode,
         SaveModeCompleted,
+        DataParamChanged,
     }
 }
