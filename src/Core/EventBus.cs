@@ -51,5 +51,10 @@ namespace GARDENIA.Core
         StartSaveMode,
         SaveModeCompleted,
         DataParamChanged,
+        EQChanged,
+        DEQParamChanged,
+        EQGraphicNeedToBeUpdated,
+        CurrEQChangedFromGraphic,
+        XPFChangedFromGraphic,
     }
 }

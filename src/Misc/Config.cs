@@ -27,7 +27,7 @@ namespace GARDENIA.Misc
         {
             {"language", "en"},
             {"thresholdUnit", ThresholdUnit.IndBu.ToString()},
-            {"mergeVK3AndVK5Presets", "True"},
+            {"mergeVK3AndVK5Presets", "False"},
             {"deviceHost", "127.0.0.1"},
             {"devicePort", "60001"},
             {"serialPortName", "/dev/ttyS0"},

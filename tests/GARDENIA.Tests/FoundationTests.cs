@@ -125,7 +125,7 @@ namespace GARDENIA.Tests
             Assert.True(AppConfig.DeviceModelIsSupported(DeviceModel.GARDENIA300_4I));
             Assert.False(AppConfig.DeviceModelIsSupported(DeviceModel.VHi));
             Assert.True(AppConfig.IsShowSwitchDeviceModelMenuItem());
-            Assert.Equal(new[] { "K320", "K220", "A300", "ELVIRA ES5Pro", "ELVIRA ES5Ultra", "VELTAVIA GARDENIA" },
+            Assert.Equal(new[] { "K320", "K220", "A300", "ELVIRA ES5 Pro", "ELVIRA ES5 Ultra", "VELTAVIA GARDENIA" },
                 AppConfig.GetSupportedDeviceModelList());
         }
     }
