@@ -2,6 +2,7 @@
 # Builds the program and the tests, then runs every test under mono (in Xvfb when no display is set).
 set -euo pipefail
 cd "$(dirname "$0")/.."
+dotnet build stubs/DeviceSimulator/DeviceSimulator.csproj -c Release -nologo -v q
 dotnet build tests/GARDENIA.Tests/GARDENIA.Tests.csproj -c Release -nologo -v q
 export MONO_IOMAP=all
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)

@@ -48,6 +48,7 @@ namespace GARDENIA.Comm
             deviceFirmwareVersion = 0x1C,
             deviceFirmwareBuildNumber = 0x1D,
             deviceModel = 0x20,
+            commKey = 0x28,
             systemStatus = 0x29,
             deviceActivationCode = 0x48,
 

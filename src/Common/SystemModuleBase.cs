@@ -92,6 +92,28 @@ namespace GARDENIA.Common
             }
         }
 
+        /// <summary>
+        /// The parameter at a system address; null for an address that holds no parameter.
+        /// </summary>
+        public ShortParam GetParam(SystemCommProtocol.SystemParamAddr addr)
+        {
+            foreach (ShortParam param in dataParams)
+            {
+                if (param.addr == (byte)addr)
+                {
+                    return param;
+                }
+            }
+            foreach (ShortParam param in new ShortParam[] { deviceModeSaveIndex, deviceModeCallIndex, user, isLockKeyboard })
+            {
+                if (param.addr == (byte)addr)
+                {
+                    return param;
+                }
+            }
+            return null;
+        }
+
         public new bool dataIsPrivate
         {
             get { return _dataIsPrivate; }

@@ -56,5 +56,11 @@ namespace GARDENIA.Core
         EQGraphicNeedToBeUpdated,
         CurrEQChangedFromGraphic,
         XPFChangedFromGraphic,
+        CommProgress,
+        CommProcessCompleted,
+        LoadDataCompleted,
+        CallDeviceModeCompleted,
+        UploadDataCompleted,
+        DeviceStatusLoaded,
     }
 }

@@ -32,6 +32,7 @@ namespace GARDENIA.Misc
             {"devicePort", "60001"},
             {"serialPortName", "/dev/ttyS0"},
             {"programmerPortName", "/dev/ttyS1"},
+            {"easyMode", "False"},
         };
 
         private Localization _localization;
@@ -150,6 +151,14 @@ namespace GARDENIA.Misc
         public string serialPortName
         {
             get { return this["serialPortName"]; }
+        }
+
+        /// <summary>
+        /// Connect and recall read only the music module.
+        /// </summary>
+        public bool isEasyMode
+        {
+            get { return this["easyMode"] == bool.TrueString; }
         }
 
         public string programmerPortName

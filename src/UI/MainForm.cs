@@ -1,6 +1,10 @@
 using System;
 using System.Drawing;
+using System.Threading;
 using System.Windows.Forms;
+using GARDENIA.Comm;
+using GARDENIA.Common;
+using GARDENIA.Core;
 using GARDENIA.Misc;
 
 namespace GARDENIA.UI
@@ -11,9 +15,15 @@ namespace GARDENIA.UI
     public class MainForm : Form
     {
         private readonly Localization localization = Config.GetInstance().localization;
+        private readonly EventBus mainEvent = new EventBus();
+        private readonly MController mController;
+        private readonly SynchronizationContext syncContext;
         private MenuStrip menuStrip;
         private ToolStripMenuItem deviceMenu;
         private ToolStripMenuItem toolsMenu;
+        private ToolStripMenuItem connectUdpItem;
+        private ToolStripMenuItem connectSerialItem;
+        private ToolStripMenuItem disconnectItem;
         private StatusStrip statusStrip;
         private ToolStripStatusLabel stateLabel;
         private ToolStripStatusLabel progressLabel;
@@ -24,15 +34,23 @@ namespace GARDENIA.UI
         {
             this.Text = "GARDENIA";
             this.ClientSize = new Size(1000, 640);
+            this.syncContext = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
+            this.mController = new MController(mainEvent);
 
             this.menuStrip = new MenuStrip();
             this.deviceMenu = new ToolStripMenuItem(localization["menu.device"]);
             this.toolsMenu = new ToolStripMenuItem(localization["menu.tools"]);
+            this.connectUdpItem = new ToolStripMenuItem(localization["menu.connectUdp"], null, ConnectUdp_Click);
+            this.connectSerialItem = new ToolStripMenuItem(localization["menu.connectSerial"]);
+            this.connectSerialItem.DropDownOpening += ConnectSerial_DropDownOpening;
+            this.connectSerialItem.DropDownItems.Add(new ToolStripMenuItem());
+            this.disconnectItem = new ToolStripMenuItem(localization["menu.disconnect"], null, (s, e) => mController.Disconnect());
+            this.deviceMenu.DropDownItems.AddRange(new ToolStripItem[] { connectUdpItem, connectSerialItem, disconnectItem });
             this.menuStrip.Items.Add(this.deviceMenu);
             this.menuStrip.Items.Add(this.toolsMenu);
 
             this.statusStrip = new StatusStrip();
-            this.stateLabel = new ToolStripStatusLabel(localization["status.offline"]);
+            this.stateLabel = new ToolStripStatusLabel();
             this.progressLabel = new ToolStripStatusLabel();
             this.connectionLabel = new ToolStripStatusLabel();
             this.levelLabel = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleRight };
@@ -41,6 +59,80 @@ namespace GARDENIA.UI
             this.Controls.Add(this.statusStrip);
             this.Controls.Add(this.menuStrip);
             this.MainMenuStrip = this.menuStrip;
+
+            mController.controllerEvent.RegisterHandler(ControllerEventHandler);
+            UpdateCommState();
+        }
+
+        private void ConnectUdp_Click(object sender, EventArgs e)
+        {
+            Config config = Config.GetInstance();
+            mController.ConnectUdp(config.deviceHost, config.devicePort);
+        }
+
+        /// <summary>
+        /// Lists the serial ports that can be opened, and the configured one.
+        /// </summary>
+        private void ConnectSerial_DropDownOpening(object sender, EventArgs e)
+        {
+            connectSerialItem.DropDownItems.Clear();
+            string configured = Config.GetInstance().serialPortName;
+            foreach (string port in Comm.CommDevices.SerialPort.GetOrderedPortName(configured))
+            {
+                if (port != configured)
+                {
+                    connectSerialItem.DropDownItems.Add(port, null, (s, a) => mController.ConnectSerial(port));
+                }
+            }
+            connectSerialItem.DropDownItems.Add(configured, null, (s, a) => mController.ConnectSerial(configured));
+        }
+
+        /// <summary>
+        /// The controller may report from the communication threads; the window is updated on its
+        /// own thread.
+        /// </summary>
+        private void ControllerEventHandler(object sender, EventBusArgs e)
+        {
+            syncContext.Post(ProcessControllerEvent, e);
+        }
+
+        private void ProcessControllerEvent(object state)
+        {
+            EventBusArgs e = (EventBusArgs)state;
+            switch (e.type)
+            {
+                case EventType.CommStateChanged:
+                    UpdateCommState();
+                    break;
+                case EventType.CommProgress:
+                    CommProgressArgs progress = (CommProgressArgs)e;
+                    progressLabel.Text = string.Format("{0} {1:0}%", progress.text, progress.progress * 100);
+                    break;
+                case EventType.CommProcessCompleted:
+                    CommProcessCompletedArgs completed = (CommProcessCompletedArgs)e;
+                    progressLabel.Text = completed.result ? string.Empty : completed.message;
+                    break;
+                case EventType.DeviceStatusLoaded:
+                    DeviceStatus status = ((DeviceStatusLoadedArgs)e).status;
+                    levelLabel.Text = string.Format(localization["status.levels"], status.musicInputLeft, status.micInputA,
+                        status.mainOutputLeft, status.mainOutputLimiter);
+                    break;
+            }
+        }
+
+        private void UpdateCommState()
+        {
+            CommState state = mController.commState;
+            stateLabel.Text = state == CommState.Connected
+                ? string.Format("{0}: {1}", localization["status.connected"], mController.mEffectorModel.modelLabel)
+                : localization[state == CommState.Idle ? "status.offline" : "status.connecting"];
+            connectionLabel.Text = state == CommState.Idle ? string.Empty : mController.commSvc.connectionInfo;
+            connectUdpItem.Enabled = connectSerialItem.Enabled = state == CommState.Idle;
+            disconnectItem.Enabled = state == CommState.Connected;
+            if (state == CommState.Idle)
+            {
+                levelLabel.Text = string.Empty;
+            }
         }
     }
 }

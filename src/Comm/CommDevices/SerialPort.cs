@@ -88,6 +88,15 @@ namespace GARDENIA.Comm.CommDevices
         }
         #endregion
 
+        private void PollReceive()
+        {
+            while (IsOpen)
+            {
+                serialPort_DataReceived(sp, null);
+                System.Threading.Thread.Sleep(5);
+            }
+        }
+
         #region 重载的虚方法
         public bool IsOpen
         {
@@ -137,6 +146,11 @@ namespace GARDENIA.Comm.CommDevices
                 LogHelper.WriteDebug("SerialPort.Open()... Open Port: \"{0}\"", sp.PortName);
                 sp.Open();
                 LogHelper.WriteDebug("SerialPort.Open(). Open Port: \"{0}\" OK.", sp.PortName);
+                // Mono never raises DataReceived, so there a reader thread polls the port.
+                if (Type.GetType("Mono.Runtime") != null)
+                {
+                    new System.Threading.Thread(PollReceive) { IsBackground = true }.Start();
+                }
 
                 return true;
             }

@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using GARDENIA.Comm;
+using GARDENIA.Comm.CommDevices;
+using GARDENIA.Comm.KXComm;
+using GARDENIA.Common;
+using GARDENIA.Core;
+using GARDENIA.Effectors;
+using GARDENIA.Effectors.KX;
+using GARDENIA.Misc;
+
+namespace GARDENIA.UI
+{
+    /// <summary>
+    /// The program's controller: holds the editor's model and its communication service, sends
+    /// every edit to the connected device, takes loaded data into the editor, and tells the
+    /// panels on controllerEvent.
+    /// </summary>
+    public class MController
+    {
+        public readonly EventBus controllerEvent = new EventBus();
+        public readonly EventBus mainEvent;
+        public readonly EventBus effectorEvent = new EventBus();
+        public readonly BelreLioEffectorModel mEffectorModel;
+        public readonly MEffectorSeralizer mEffectorSeralizer;
+        public readonly CustomModeDataFileManager customModeDataFileManager;
+        public readonly CommServiceBase commSvc = new CommServiceBase();
+        public MEffector currEffector { get; private set; }
+
+        public MController(EventBus mainEvent_)
+        {
+            mainEvent = mainEvent_;
+            mEffectorModel = new BelreLioEffectorModel(ProductsConfig.BelreLioCorrespondingModel);
+            mEffectorSeralizer = new MEffectorSeralizer(mEffectorModel);
+            customModeDataFileManager = new CustomModeDataFileManager(AppDomain.CurrentDomain.BaseDirectory);
+            KXEffectorModel model = new KXEffectorModel(effectorEvent, mainEvent);
+            model.InitFreqRespAndEQGraphic();
+            currEffector = new MEffector(model, new KXCommService(model, commSvc));
+            effectorEvent.RegisterHandler(EffectorEventHandler);
+            commSvc.commEvent.RegisterHandler(CommEventHandler);
+        }
+
+        public EffectorModelBase currEffectorModel
+        {
+            get { return currEffector.effectorModel; }
+        }
+
+        public CommState commState
+        {
+            get { return commSvc.commState; }
+        }
+
+        public bool isConnected
+        {
+            get { return commState == CommState.Connected; }
+        }
+
+        public bool isSuperUserMode
+        {
+            get { return false; }
+        }
+
+        private CommProcess connectProcess
+        {
+            get { return Config.GetInstance().isEasyMode ? CommProcess.EasyModeConnectLoadData : CommProcess.ProModeConnectLoadData; }
+        }
+
+        public bool ConnectUdp(string host, int port)
+        {
+            UDPDevice device = new UDPDevice(CommServiceBase.CheckFrameIsCompleted, commSvc.recvBuffer);
+            device.UpdateRemoteEP(host, port);
+            return commSvc.Connect(device, connectProcess);
+        }
+
+        public bool ConnectSerial(string portName)
+        {
+            SerialPort device = new SerialPort(CommServiceBase.CheckFrameIsCompleted, commSvc.recvBuffer);
+            device.portName = portName;
+            return commSvc.Connect(device, connectProcess);
+        }
+
+        public void Disconnect()
+        {
+            commSvc.Disconnect();
+        }
+
+        public void SeralizeCurrEffectorModelToFile(string filePath)
+        {
+            File.WriteAllBytes(filePath, currEffectorModel.Serialize(mEffectorModel.currModelSeralizeType));
+        }
+
+        /// <summary>
+        /// Parameter and EQ changes of the editor go to the device.
+        /// </summary>
+        private void EffectorEventHandler(object sender, EventBusArgs e)
+        {
+            if (!isConnected)
+            {
+                return;
+            }
+            DataParamChangedArgs paramArgs = e as DataParamChangedArgs;
+            if (paramArgs != null)
+            {
+                commSvc.PushCmd(commSvc.commProtocol.GetWriteModuleParamCmd(paramArgs.param));
+                return;
+            }
+            EQChangedArgs eqArgs = e as EQChangedArgs;
+            if (eqArgs != null)
+            {
+                byte addr = currEffector.commService.GetModuleEQAddr(eqArgs.moduleIndex);
+                commSvc.PushCmd(commSvc.commProtocol.GetWriteEQParamCmd(eqArgs.moduleIndex, addr, eqArgs.eq));
+            }
+        }
+
+        /// <summary>
+        /// Loaded data goes into the editor (on connect with the device's model and identity),
+        /// then everything is passed on to the panels.
+        /// </summary>
+        private void CommEventHandler(object sender, EventBusArgs e)
+        {
+            if (e.type == EventType.LoadDataCompleted)
+            {
+                mEffectorModel.currModel = commSvc.deviceModel;
+                TakeData(((LoadDataCompletedArgs)e).effector, true);
+            }
+            controllerEvent.NotifyObeserver(e);
+        }
+
+        private void TakeData(EffectorModelBase data, bool isCopyAllSystem)
+        {
+            currEffectorModel.CopyFrom(data, isCopyAllSystem);
+            currEffectorModel.InitFreqRespAndEQGraphic();
+        }
+    }
+}
