@@ -62,5 +62,6 @@ namespace GARDENIA.Core
         CallDeviceModeCompleted,
         UploadDataCompleted,
         DeviceStatusLoaded,
+        OutputMuteChanged,
     }
 }

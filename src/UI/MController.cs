@@ -38,6 +38,7 @@ namespace GARDENIA.UI
             currEffector = new MEffector(model, new KXCommService(model, commSvc));
             effectorEvent.RegisterHandler(EffectorEventHandler);
             commSvc.commEvent.RegisterHandler(CommEventHandler);
+            mainEvent.RegisterHandler(MainEventHandler);
         }
 
         public EffectorModelBase currEffectorModel
@@ -124,6 +125,19 @@ namespace GARDENIA.UI
                 TakeData(((LoadDataCompletedArgs)e).effector, true);
             }
             controllerEvent.NotifyObeserver(e);
+        }
+
+        /// <summary>
+        /// A mute announced by a panel is held by the editor's system module, which sends it.
+        /// </summary>
+        private void MainEventHandler(object sender, EventBusArgs e)
+        {
+            OutputMuteChangedArgs muteArgs = e as OutputMuteChangedArgs;
+            if (muteArgs != null)
+            {
+                SystemModuleBase system = currEffectorModel.system;
+                (muteArgs.src == MuteSource.Music ? system.musicMute : system.micMute).value = muteArgs.isMute;
+            }
         }
 
         private void TakeData(EffectorModelBase data, bool isCopyAllSystem)

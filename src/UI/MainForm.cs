@@ -24,6 +24,7 @@ namespace GARDENIA.UI
         private ToolStripMenuItem connectUdpItem;
         private ToolStripMenuItem connectSerialItem;
         private ToolStripMenuItem disconnectItem;
+        private SystemParamControlPanel systemParamControlPanel;
         private StatusStrip statusStrip;
         private ToolStripStatusLabel stateLabel;
         private ToolStripStatusLabel progressLabel;
@@ -56,10 +57,16 @@ namespace GARDENIA.UI
             this.levelLabel = new ToolStripStatusLabel { Spring = true, TextAlign = ContentAlignment.MiddleRight };
             this.statusStrip.Items.AddRange(new ToolStripItem[] { stateLabel, progressLabel, connectionLabel, levelLabel });
 
+            this.BackColor = Color.FromArgb(32, 32, 32);
+            this.systemParamControlPanel = new SystemParamControlPanel { Dock = DockStyle.Top };
+
+            this.Controls.Add(this.systemParamControlPanel);
             this.Controls.Add(this.statusStrip);
             this.Controls.Add(this.menuStrip);
             this.MainMenuStrip = this.menuStrip;
 
+            systemParamControlPanel.Binding(mController, mainEvent);
+            systemParamControlPanel.UpdateDisplayLanguage();
             mController.controllerEvent.RegisterHandler(ControllerEventHandler);
             UpdateCommState();
         }
@@ -112,12 +119,23 @@ namespace GARDENIA.UI
                     CommProcessCompletedArgs completed = (CommProcessCompletedArgs)e;
                     progressLabel.Text = completed.result ? string.Empty : completed.message;
                     break;
+                case EventType.LoadDataCompleted:
+                    UpdateUIFromData();
+                    break;
                 case EventType.DeviceStatusLoaded:
                     DeviceStatus status = ((DeviceStatusLoadedArgs)e).status;
                     levelLabel.Text = string.Format(localization["status.levels"], status.musicInputLeft, status.micInputA,
                         status.mainOutputLeft, status.mainOutputLimiter);
                     break;
             }
+        }
+
+        /// <summary>
+        /// Every panel shows the editor's data again.
+        /// </summary>
+        private void UpdateUIFromData()
+        {
+            systemParamControlPanel.UpdateUIFromData();
         }
 
         private void UpdateCommState()

@@ -120,6 +120,23 @@ namespace GARDENIA.Effectors.KX
         {
             mainEvent = mainEvent_;
         }
+
+        protected override void OnParamChanged(object sender, DataParamChangedArgs e)
+        {
+            base.OnParamChanged(sender, e);
+            if (mainEvent == null)
+            {
+                return;
+            }
+            ShortParam[] volumeParams = { musicMaxVolume, micMaxVolume, effectMaxVolume, musicVolume, micVolume, effectVolume };
+            EventType[] volumeEvents = { EventType.MusicMaxVolumeChanged, EventType.MicMaxVolumeChanged, EventType.EffectMaxVolumeChanged,
+                EventType.MusicVolumeChanged, EventType.MicVolumeChanged, EventType.EffectVolumeChanged };
+            int index = Array.IndexOf(volumeParams, e.param);
+            if (index >= 0)
+            {
+                mainEvent.NotifyObeserver(new EventBusArgs(volumeEvents[index]));
+            }
+        }
     }
 
     public class KXMusicModule : MusicModuleBase
