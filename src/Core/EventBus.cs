@@ -63,5 +63,7 @@ namespace GARDENIA.Core
         UploadDataCompleted,
         DeviceStatusLoaded,
         OutputMuteChanged,
+        UploadDataToDevice,
+        UpdateUIFromData,
     }
 }

@@ -124,11 +124,16 @@ namespace GARDENIA.UI
                 mEffectorModel.currModel = commSvc.deviceModel;
                 TakeData(((LoadDataCompletedArgs)e).effector, true);
             }
+            else if (e.type == EventType.UploadDataCompleted)
+            {
+                TakeData(((UploadDataCompletedArgs)e).effector, false);
+            }
             controllerEvent.NotifyObeserver(e);
         }
 
         /// <summary>
-        /// A mute announced by a panel is held by the editor's system module, which sends it.
+        /// A mute announced by a panel is held by the editor's system module, which sends it; data
+        /// for the device is uploaded; a refresh request goes to every panel.
         /// </summary>
         private void MainEventHandler(object sender, EventBusArgs e)
         {
@@ -138,6 +143,28 @@ namespace GARDENIA.UI
                 SystemModuleBase system = currEffectorModel.system;
                 (muteArgs.src == MuteSource.Music ? system.musicMute : system.micMute).value = muteArgs.isMute;
             }
+            else if (e.type == EventType.UploadDataToDevice)
+            {
+                commSvc.StartProcess(CommProcess.ProModeUploadData, ((UploadDataToDeviceArgs)e).model);
+            }
+            else if (e.type == EventType.UpdateUIFromData)
+            {
+                controllerEvent.NotifyObeserver(e);
+            }
+        }
+
+        /// <summary>
+        /// Offline, the editor takes another supported model; its folder and presets follow.
+        /// </summary>
+        public bool SwitchDeviceModel(DeviceModel model)
+        {
+            if (commState != CommState.Idle || !AppConfig.DeviceModelIsSupported(model))
+            {
+                return false;
+            }
+            mEffectorModel.currModel = model;
+            controllerEvent.NotifyObeserver(new UpdateUIFromDataArgs());
+            return true;
         }
 
         private void TakeData(EffectorModelBase data, bool isCopyAllSystem)

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using GARDENIA.Comm;
 using GARDENIA.Common;
 using GARDENIA.Core;
+using GARDENIA.Effectors;
 using GARDENIA.Misc;
 
 namespace GARDENIA.UI
@@ -25,6 +26,8 @@ namespace GARDENIA.UI
         private ToolStripMenuItem connectSerialItem;
         private ToolStripMenuItem disconnectItem;
         private SystemParamControlPanel systemParamControlPanel;
+        private DataBackupMgtPanel dataBackupMgtPanel;
+        private TabControl tabControl;
         private StatusStrip statusStrip;
         private ToolStripStatusLabel stateLabel;
         private ToolStripStatusLabel progressLabel;
@@ -47,6 +50,15 @@ namespace GARDENIA.UI
             this.connectSerialItem.DropDownItems.Add(new ToolStripMenuItem());
             this.disconnectItem = new ToolStripMenuItem(localization["menu.disconnect"], null, (s, e) => mController.Disconnect());
             this.deviceMenu.DropDownItems.AddRange(new ToolStripItem[] { connectUdpItem, connectSerialItem, disconnectItem });
+            if (AppConfig.IsShowSwitchDeviceModelMenuItem())
+            {
+                ToolStripMenuItem switchItem = new ToolStripMenuItem(localization["menu.switchDeviceModel"]);
+                foreach (string name in AppConfig.GetSupportedDeviceModelList())
+                {
+                    switchItem.DropDownItems.Add(name, null, SwitchDeviceModel_Click);
+                }
+                this.deviceMenu.DropDownItems.Add(switchItem);
+            }
             this.menuStrip.Items.Add(this.deviceMenu);
             this.menuStrip.Items.Add(this.toolsMenu);
 
@@ -59,7 +71,11 @@ namespace GARDENIA.UI
 
             this.BackColor = Color.FromArgb(32, 32, 32);
             this.systemParamControlPanel = new SystemParamControlPanel { Dock = DockStyle.Top };
+            this.dataBackupMgtPanel = new DataBackupMgtPanel();
+            this.tabControl = new TabControl { Dock = DockStyle.Fill };
+            AddPage(dataBackupMgtPanel, localization["panelSystem.dataBackupMgt"]);
 
+            this.Controls.Add(this.tabControl);
             this.Controls.Add(this.systemParamControlPanel);
             this.Controls.Add(this.statusStrip);
             this.Controls.Add(this.menuStrip);
@@ -67,8 +83,30 @@ namespace GARDENIA.UI
 
             systemParamControlPanel.Binding(mController, mainEvent);
             systemParamControlPanel.UpdateDisplayLanguage();
+            dataBackupMgtPanel.Binding(mController, mainEvent);
+            dataBackupMgtPanel.UpdateDisplayLanguage();
             mController.controllerEvent.RegisterHandler(ControllerEventHandler);
             UpdateCommState();
+        }
+
+        private void AddPage(Control panel, string title)
+        {
+            TabPage page = new TabPage(title) { BackColor = Color.FromArgb(37, 37, 37) };
+            page.Controls.Add(panel);
+            tabControl.TabPages.Add(page);
+        }
+
+        private void SwitchDeviceModel_Click(object sender, EventArgs e)
+        {
+            string name = ((ToolStripItem)sender).Text;
+            foreach (DeviceModel model in AppConfig.supportedDeviceModelList)
+            {
+                if (ProductsConfig.deviceModelMap[model] == name)
+                {
+                    mController.SwitchDeviceModel(model);
+                    return;
+                }
+            }
         }
 
         private void ConnectUdp_Click(object sender, EventArgs e)
@@ -120,6 +158,8 @@ namespace GARDENIA.UI
                     progressLabel.Text = completed.result ? string.Empty : completed.message;
                     break;
                 case EventType.LoadDataCompleted:
+                case EventType.UpdateUIFromData:
+                case EventType.UploadDataCompleted:
                     UpdateUIFromData();
                     break;
                 case EventType.DeviceStatusLoaded:
@@ -136,6 +176,8 @@ namespace GARDENIA.UI
         private void UpdateUIFromData()
         {
             systemParamControlPanel.UpdateUIFromData();
+            dataBackupMgtPanel.UpdateUIFromData();
+            UpdateCommState();
         }
 
         private void UpdateCommState()

@@ -21,3 +21,31 @@ namespace GARDENIA.UI
         }
     }
 }
+
+namespace GARDENIA.UI
+{
+    /// <summary>
+    /// Asks the controller to upload this model into the connected device.
+    /// </summary>
+    public class UploadDataToDeviceArgs : EventBusArgs
+    {
+        public readonly Common.EffectorModelBase model;
+
+        public UploadDataToDeviceArgs(Common.EffectorModelBase model_)
+            : base(EventType.UploadDataToDevice)
+        {
+            model = model_;
+        }
+    }
+
+    /// <summary>
+    /// The editor's data changed: every panel shows it again.
+    /// </summary>
+    public class UpdateUIFromDataArgs : EventBusArgs
+    {
+        public UpdateUIFromDataArgs()
+            : base(EventType.UpdateUIFromData)
+        {
+        }
+    }
+}

@@ -53,12 +53,12 @@ namespace GARDENIA.Tests
             string path = Path.GetTempFileName();
             File.WriteAllBytes(path, buffer);
             AssertSameData(model, (KXEffectorModel)KXDataStorage.LoadFromFile(path, MEffectorSeralizer.CheckVKxEffectorPresetModel));
-            File.WriteAllBytes(path, model.Serialize("VX3"));
-            Assert.Null(KXDataStorage.LoadFromFile(path, MEffectorSeralizer.CheckVKxEffectorPresetModel));
-            File.WriteAllText(path, "<Effector type=\"VKx\"><Module index=\"0\">1 2</Module>");
-            Assert.Null(KXDataStorage.LoadFromFile(path, MEffectorSeralizer.CheckVKxEffectorPresetModel));
-            File.WriteAllText(path, Encoding.UTF8.GetString(buffer).Replace("<Module index=\"1\">0 ", "<Module index=\"1\">"));
-            Assert.Null(KXDataStorage.LoadFromFile(path, MEffectorSeralizer.CheckVKxEffectorPresetModel));
+            foreach (string text in new[] { Encoding.UTF8.GetString(model.Serialize("VX3")), "<Effector type=\"VKx\"><Module index=\"0\">1 2</Module>",
+                Encoding.UTF8.GetString(buffer).Replace("<Module index=\"1\">0 ", "<Module index=\"1\">") })
+            {
+                File.WriteAllText(path, text);
+                Assert.Throws<InvalidDataException>(() => KXDataStorage.LoadFromFile(path, MEffectorSeralizer.CheckVKxEffectorPresetModel));
+            }
             File.Delete(path);
         }
 

@@ -82,7 +82,12 @@ namespace GARDENIA.Tests
             };
             controller.controllerEvent.RegisterHandler(handler);
             start();
-            done.WaitOne(timeout);
+            // Pumps messages: with a window on this thread, the worker reports through it.
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!done.WaitOne(20) && watch.ElapsedMilliseconds < timeout)
+            {
+                System.Windows.Forms.Application.DoEvents();
+            }
             controller.controllerEvent.RemoveHandler(handler);
             return found;
         }

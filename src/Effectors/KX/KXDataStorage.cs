@@ -44,7 +44,8 @@ namespace GARDENIA.Effectors.KX
         }
 
         /// <summary>
-        /// Null when the data is malformed or its type is refused by checkModel.
+        /// Throws InvalidDataException when the data is malformed or its type is refused by
+        /// checkModel.
         /// </summary>
         public static EffectorModelBase Buffer2Effector(byte[] buffer, Func<string, bool> checkModel, bool isContainAllSystemData)
         {
@@ -57,7 +58,7 @@ namespace GARDENIA.Effectors.KX
                 }
                 if (root == null || root.Name != "Effector" || !checkModel((string)root.Attribute("type")))
                 {
-                    return null;
+                    throw new InvalidDataException("Not data of this model.");
                 }
                 KXEffectorModel effector = new KXEffectorModel(null, null);
                 foreach (ModuleBase module in effector.nonSystemModules)
@@ -65,7 +66,7 @@ namespace GARDENIA.Effectors.KX
                     XElement element = root.Elements("Module").FirstOrDefault(e => (int)e.Attribute("index") == module.moduleIndex);
                     if (element == null || !KXCommProtocol.SetNonSystemModuleData(module.moduleIndex, ParseShorts(element.Value), 0, effector))
                     {
-                        return null;
+                        throw new InvalidDataException("Module data missing or too short.");
                     }
                 }
                 XElement system = root.Element("System");
@@ -73,7 +74,7 @@ namespace GARDENIA.Effectors.KX
                 ShortParam[] dataParams = effector.system.dataParams;
                 if (values.Length < dataParams.Length)
                 {
-                    return null;
+                    throw new InvalidDataException("System data too short.");
                 }
                 for (int i = 0; i < dataParams.Length; i++)
                 {
@@ -89,16 +90,12 @@ namespace GARDENIA.Effectors.KX
             }
             catch (Exception ex) when (ex is XmlException || ex is FormatException || ex is NullReferenceException || ex is OverflowException)
             {
-                return null;
+                throw new InvalidDataException(ex.Message, ex);
             }
         }
 
         public static EffectorModelBase LoadFromFile(string filePath, Func<string, bool> checkModel)
         {
-            if (!File.Exists(filePath))
-            {
-                return null;
-            }
             return Buffer2Effector(File.ReadAllBytes(filePath), checkModel, false);
         }
 

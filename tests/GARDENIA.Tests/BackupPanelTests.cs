@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using GARDENIA.Comm;
+using GARDENIA.Common;
+using GARDENIA.Core;
+using GARDENIA.Effectors;
+using GARDENIA.Effectors.KX;
+using GARDENIA.UI;
+using Xunit;
+
+namespace GARDENIA.Tests
+{
+    public class BackupPanelTests
+    {
+        /// <summary>
+        /// Runs action and answers every modal dialog it opens; returns how many there were.
+        /// </summary>
+        internal static int Answer(DialogResult result, Action action)
+        {
+            int count = 0;
+            Timer timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                {
+                    count++;
+                    form.DialogResult = result;
+                }
+            };
+            timer.Start();
+            action();
+            timer.Stop();
+            return count;
+        }
+
+        private readonly EventBus mainEvent = new EventBus();
+        private readonly MController controller;
+        private readonly DataBackupMgtPanel panel = new DataBackupMgtPanel();
+        private readonly Form form = new Form();
+
+        public BackupPanelTests()
+        {
+            controller = new MController(mainEvent);
+            form.Controls.Add(panel);
+            form.Show();
+            panel.Binding(controller, mainEvent);
+        }
+
+        private DataGridView grid
+        {
+            get { return SystemPanelTests.Field<DataGridView>(panel, "dgvFile"); }
+        }
+
+        private void Click(string button)
+        {
+            SystemPanelTests.Invoke(panel, "button_Click", SystemPanelTests.Field<object>(panel, button), EventArgs.Empty);
+        }
+
+        private void Select(string name)
+        {
+            DataGridViewRow row = grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[1].Value == name);
+            grid.CurrentCell = row.Cells[1];
+        }
+
+        private int SaveAs(string name, DialogResult answer = DialogResult.OK)
+        {
+            SystemPanelTests.Field<TextBox>(panel, "textBoxFileName").Text = name;
+            return Answer(answer, () => Click("btnSave"));
+        }
+
+        [Fact]
+        public void SaveListLoadAndDelete()
+        {
+            string name = "Test " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string path = panel.GetCurrModeFileFullPath(name);
+            SystemModuleBase system = controller.currEffectorModel.system;
+            system.musicVolume.v = 25;
+            Assert.Equal(0, SaveAs(name));
+            Assert.True(File.Exists(path));
+            Assert.EndsWith("Mode/VKx/" + name + ".xml", path.Replace('\\', '/'));
+            Assert.Equal(name, grid.Rows[0].Cells[1].Value);
+            Assert.Equal(1, SaveAs(name, DialogResult.Cancel));
+            int rows = grid.Rows.Count;
+            Assert.Equal(0, SaveAs("   "));
+            Assert.Equal(rows, grid.Rows.Count);
+
+            system.musicVolume.v = 90;
+            Select(name);
+            Assert.Equal(1, Answer(DialogResult.OK, () => Click("btnLoad")));
+            Assert.Equal(25, system.musicVolume.v);
+            Select("Echo 1");
+            system.musicVolume.v = 90;
+            Assert.Equal(1, Answer(DialogResult.OK, () => Click("btnLoad")));
+            Assert.Equal(0, system.musicVolume.v);
+
+            Select(name);
+            Assert.Equal(1, Answer(DialogResult.OK, () => SystemPanelTests.Invoke(panel, "tsmi_Click", SystemPanelTests.Field<object>(panel, "tsmiDelete"), EventArgs.Empty)));
+            Assert.False(File.Exists(path));
+            Assert.DoesNotContain(grid.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells[1].Value == name);
+        }
+
+        [Fact]
+        public void ImportRefusesOtherFilesAndPrivateDataIsNotExported()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            string imported = "Imported " + Guid.NewGuid().ToString("N").Substring(0, 6);
+            string text = Path.Combine(dir, "notes.txt"), bad = Path.Combine(dir, "bad.xml"), good = Path.Combine(dir, imported + ".xml");
+            File.WriteAllText(text, "x");
+            File.WriteAllText(bad, "<Effector type=\"VKx\"/>");
+            File.WriteAllBytes(good, KXModelTests.EditedModel().Serialize("VKx"));
+            Assert.Equal(1, Answer(DialogResult.OK, () => SystemPanelTests.Invoke(panel, "DropFile", text)));
+            Assert.Equal(1, Answer(DialogResult.OK, () => SystemPanelTests.Invoke(panel, "DropFile", bad)));
+            Assert.False(File.Exists(panel.GetCurrModeFileFullPath("bad")));
+            Assert.Equal(0, Answer(DialogResult.OK, () => SystemPanelTests.Invoke(panel, "DropFile", good)));
+            Assert.True(File.Exists(panel.GetCurrModeFileFullPath(imported)));
+            Assert.Equal(imported, grid.Rows[0].Cells[1].Value);
+
+            controller.currEffectorModel.dataIsPrivate = true;
+            Assert.Equal(1, SaveAs("Private"));
+            Assert.False(File.Exists(panel.GetCurrModeFileFullPath("Private")));
+            Directory.Delete(dir, true);
+        }
+
+        [Fact]
+        public void FactoryPresetsFollowTheModel()
+        {
+            MFactoryModeProvider[] presets = DataBackupMgtPanel.GetFactoryModeProviderList(DeviceModel.K320);
+            Assert.Equal(9, presets.Length);
+            MEffectorSeralizer serializer = new MEffectorSeralizer(new BelreLioEffectorModel(DeviceModel.K320));
+            Assert.All(presets, p => Assert.IsType<KXEffectorModel>(p.Deseralize(serializer)));
+            Assert.Null(DataBackupMgtPanel.GetFactoryModeProviderList(DeviceModel.ELVIRA_ES5Ultra));
+            Assert.True(controller.SwitchDeviceModel(DeviceModel.ELVIRA_ES5Pro));
+            Assert.Equal("ELVIRA ES5 Pro", controller.mEffectorModel.currModelPresetFolder);
+            panel.UpdateUIFromData();
+            Assert.All(grid.Rows.Cast<DataGridViewRow>(), r => Assert.DoesNotContain("Echo", (string)r.Cells[1].Value));
+            Assert.False(controller.SwitchDeviceModel(DeviceModel.VHi));
+        }
+
+        [Fact]
+        public void LoadingABackupOnlineUploadsItToTheDevice()
+        {
+            using (Simulator simulator = new Simulator())
+            {
+                Assert.True(Simulator.Connect(controller, simulator.port).result);
+                Select("Echo 2");
+                CommProcessCompletedArgs completed = Simulator.WaitForEvent<CommProcessCompletedArgs>(controller,
+                    () => Assert.Equal(1, Answer(DialogResult.OK, () => Click("btnLoad"))));
+                Assert.Equal(CommProcess.ProModeUploadData, completed.process);
+                Assert.True(completed.result, completed.message);
+                for (int i = 0; i < 5; i++)
+                {
+                    Assert.True(simulator.WaitFor(l => l.StartsWith("WRITE MODULE " + i + " ")));
+                }
+                Assert.True(simulator.WaitFor(l => l == "WRITE SYSTEM addr=0x13 value=0"));
+                Assert.Equal(0, controller.currEffectorModel.system.musicVolume.v);
+                controller.Disconnect();
+            }
+        }
+    }
+}
