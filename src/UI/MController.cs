@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using GARDENIA.Comm;
 using GARDENIA.Comm.CommDevices;
@@ -26,6 +27,7 @@ namespace GARDENIA.UI
         public readonly CustomModeDataFileManager customModeDataFileManager;
         public readonly CommServiceBase commSvc = new CommServiceBase();
         public MEffector currEffector { get; private set; }
+        private List<MDeviceMode> presetsBeingWritten;
 
         public MController(EventBus mainEvent_)
         {
@@ -85,6 +87,46 @@ namespace GARDENIA.UI
             commSvc.Disconnect();
         }
 
+        /// <summary>
+        /// Recalls a device mode; its data come into the editor when the recall completes.
+        /// </summary>
+        public bool CallDeviceMode(short modeIndex)
+        {
+            CommProcess process = Config.GetInstance().isEasyMode ? CommProcess.EasyModeCallDeviceMode : CommProcess.ProModeCallDeviceMode;
+            return commSvc.StartProcess(process, modeIndex);
+        }
+
+        /// <summary>
+        /// Saves what the device holds (the editor's data, since every edit is sent) into a mode
+        /// under a name, after the edits still queued.
+        /// </summary>
+        public bool SaveDeviceMode(short modeIndex, string modeName)
+        {
+            if (!isConnected)
+            {
+                return false;
+            }
+            commSvc.PushCmd(commSvc.commProtocol.GetSaveDeviceModeCmd(modeIndex, modeName,
+                () => controllerEvent.NotifyObeserver(new EventBusArgs(EventType.StartSaveMode)),
+                () =>
+                {
+                    SystemModuleBase system = currEffectorModel.system;
+                    system.deviceModeList[modeIndex] = modeName;
+                    system.deviceModeSaveIndex.initV = modeIndex;
+                    controllerEvent.NotifyObeserver(new EventBusArgs(EventType.SaveModeCompleted));
+                }));
+            return true;
+        }
+
+        /// <summary>
+        /// Writes the presets into the device's modes (the first into mode 1) and recalls mode 1.
+        /// </summary>
+        public bool UploadMultiPresetData(List<MDeviceMode> modeList)
+        {
+            presetsBeingWritten = modeList;
+            return commSvc.StartProcess(CommProcess.EasyModeUploadMultiModeData, modeList);
+        }
+
         public void SeralizeCurrEffectorModelToFile(string filePath)
         {
             File.WriteAllBytes(filePath, currEffectorModel.Serialize(mEffectorModel.currModelSeralizeType));
@@ -127,6 +169,19 @@ namespace GARDENIA.UI
             else if (e.type == EventType.UploadDataCompleted)
             {
                 TakeData(((UploadDataCompletedArgs)e).effector, false);
+            }
+            else if (e.type == EventType.CallDeviceModeCompleted)
+            {
+                TakeData(((CallDeviceModeCompletedArgs)e).effector, false);
+                currEffectorModel.system.deviceModeCallIndex.initV = ((CallDeviceModeCompletedArgs)e).effector.system.deviceModeCallIndex.v;
+            }
+            else if (e.type == EventType.CommProcessCompleted && ((CommProcessCompletedArgs)e).process == CommProcess.EasyModeUploadMultiModeData
+                && ((CommProcessCompletedArgs)e).result)
+            {
+                for (int i = 0; i < presetsBeingWritten.Count; i++)
+                {
+                    currEffectorModel.system.deviceModeList[i] = presetsBeingWritten[i].modeName;
+                }
             }
             controllerEvent.NotifyObeserver(e);
         }

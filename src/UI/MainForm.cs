@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
@@ -25,6 +27,9 @@ namespace GARDENIA.UI
         private ToolStripMenuItem connectUdpItem;
         private ToolStripMenuItem connectSerialItem;
         private ToolStripMenuItem disconnectItem;
+        private ToolStripMenuItem recallModeItem;
+        private ToolStripMenuItem saveModeItem;
+        private ToolStripMenuItem writePresetsItem;
         private SystemParamControlPanel systemParamControlPanel;
         private DataBackupMgtPanel dataBackupMgtPanel;
         private TabControl tabControl;
@@ -49,7 +54,13 @@ namespace GARDENIA.UI
             this.connectSerialItem.DropDownOpening += ConnectSerial_DropDownOpening;
             this.connectSerialItem.DropDownItems.Add(new ToolStripMenuItem());
             this.disconnectItem = new ToolStripMenuItem(localization["menu.disconnect"], null, (s, e) => mController.Disconnect());
-            this.deviceMenu.DropDownItems.AddRange(new ToolStripItem[] { connectUdpItem, connectSerialItem, disconnectItem });
+            this.recallModeItem = new ToolStripMenuItem(localization["menu.recallMode"]);
+            this.recallModeItem.DropDownItems.Add(new ToolStripMenuItem());
+            this.recallModeItem.DropDownOpening += RecallMode_DropDownOpening;
+            this.saveModeItem = new ToolStripMenuItem(localization["menu.saveMode"], null, SaveMode_Click);
+            this.writePresetsItem = new ToolStripMenuItem(localization["menu.writePresets"], null, WritePresets_Click);
+            this.deviceMenu.DropDownItems.AddRange(new ToolStripItem[] { connectUdpItem, connectSerialItem, disconnectItem,
+                new ToolStripSeparator(), recallModeItem, saveModeItem, writePresetsItem });
             if (AppConfig.IsShowSwitchDeviceModelMenuItem())
             {
                 ToolStripMenuItem switchItem = new ToolStripMenuItem(localization["menu.switchDeviceModel"]);
@@ -109,6 +120,67 @@ namespace GARDENIA.UI
             }
         }
 
+        private void RecallMode_DropDownOpening(object sender, EventArgs e)
+        {
+            recallModeItem.DropDownItems.Clear();
+            string[] modes = mController.currEffectorModel.system.deviceModeList;
+            for (short i = 0; i < modes.Length; i++)
+            {
+                short index = i;
+                recallModeItem.DropDownItems.Add(string.Format("{0}. {1}", i + 1, modes[i]), null, (s, a) => mController.CallDeviceMode(index));
+            }
+        }
+
+        /// <summary>
+        /// Asks for the mode and the name, then saves the editor's data there.
+        /// </summary>
+        private void SaveMode_Click(object sender, EventArgs e)
+        {
+            string[] modes = mController.currEffectorModel.system.deviceModeList;
+            using (Form dialog = new Form { Text = localization["menu.saveMode"], ClientSize = new Size(320, 110), FormBorderStyle = FormBorderStyle.FixedDialog })
+            {
+                ComboBox modeBox = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(10, 10), Width = 300 };
+                for (int i = 0; i < modes.Length; i++)
+                {
+                    modeBox.Items.Add(string.Format("{0}. {1}", i + 1, modes[i]));
+                }
+                modeBox.SelectedIndex = Math.Max(0, (int)mController.currEffectorModel.system.deviceModeCallIndex.v);
+                TextBox nameBox = new TextBox { Location = new Point(10, 42), Width = 300, MaxLength = Comm.SystemCommProtocol.TextDataLength };
+                Button ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Location = new Point(150, 76) };
+                Button cancel = new Button { Text = localization["menu.cancel"], DialogResult = DialogResult.Cancel, Location = new Point(235, 76) };
+                dialog.Controls.AddRange(new Control[] { modeBox, nameBox, ok, cancel });
+                dialog.AcceptButton = ok;
+                dialog.CancelButton = cancel;
+                if (dialog.ShowDialog(this) == DialogResult.OK && nameBox.Text.Trim().Length > 0)
+                {
+                    mController.SaveDeviceMode((short)modeBox.SelectedIndex, nameBox.Text.Trim());
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes the presets the backup panel lists, as many as the device has modes.
+        /// </summary>
+        private void WritePresets_Click(object sender, EventArgs e)
+        {
+            List<MEffectorModeDataProvider> providers = new List<MEffectorModeDataProvider>(
+                dataBackupMgtPanel.GetCustomModeProviderList(mController.mEffectorModel.currModelPresetFolder));
+            providers.AddRange(DataBackupMgtPanel.GetFactoryModeProviderList(mController.mEffectorModel.currModel) ?? new MFactoryModeProvider[0]);
+            List<MDeviceMode> modes = new List<MDeviceMode>();
+            foreach (MEffectorModeDataProvider provider in providers.Take(mController.currEffectorModel.system.deviceModeCount))
+            {
+                try
+                {
+                    modes.Add(new MDeviceMode(provider.Deseralize(mController.mEffectorSeralizer), provider.name));
+                }
+                catch (Exception ex)
+                {
+                    Tools.LogHelper.WriteInfo("MainForm.WritePresets_Click()... {0}: {1}", provider.name, ex.Message);
+                }
+            }
+            mController.UploadMultiPresetData(modes);
+        }
+
         private void ConnectUdp_Click(object sender, EventArgs e)
         {
             Config config = Config.GetInstance();
@@ -155,11 +227,13 @@ namespace GARDENIA.UI
                     break;
                 case EventType.CommProcessCompleted:
                     CommProcessCompletedArgs completed = (CommProcessCompletedArgs)e;
-                    progressLabel.Text = completed.result ? string.Empty : completed.message;
+                    progressLabel.Text = completed.result ? localization["status.done"] : completed.message;
+                    UpdateUIFromData();
                     break;
                 case EventType.LoadDataCompleted:
                 case EventType.UpdateUIFromData:
                 case EventType.UploadDataCompleted:
+                case EventType.CallDeviceModeCompleted:
                     UpdateUIFromData();
                     break;
                 case EventType.DeviceStatusLoaded:
@@ -188,7 +262,7 @@ namespace GARDENIA.UI
                 : localization[state == CommState.Idle ? "status.offline" : "status.connecting"];
             connectionLabel.Text = state == CommState.Idle ? string.Empty : mController.commSvc.connectionInfo;
             connectUdpItem.Enabled = connectSerialItem.Enabled = state == CommState.Idle;
-            disconnectItem.Enabled = state == CommState.Connected;
+            disconnectItem.Enabled = recallModeItem.Enabled = saveModeItem.Enabled = writePresetsItem.Enabled = state == CommState.Connected;
             if (state == CommState.Idle)
             {
                 levelLabel.Text = string.Empty;

@@ -2,7 +2,8 @@
 // device's frame format on UDP (127.0.0.1) and/or a pty with its own small codec, keeps one memory
 // block per module, the system parameters, the mode names and the saved modes, and logs every write
 // it receives. Its activation code never passes the program's check.
-//   mono DeviceSimulator.exe --udp <port> [--pty <path>] [--model <code>] [--drop-first]
+//   mono DeviceSimulator.exe --udp <port> [--pty <path>] [--model <code>] [--drop-first] [--no-save]
+// --drop-first drops its first reply; --no-save leaves mode saves unanswered (a failing device).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,6 +26,7 @@ namespace DeviceSimulator
         readonly object stateLock = new object();
         readonly uint modelCode;
         bool dropNext;
+        public bool refuseSaves;
         byte key;
         bool encrypted;
         short[][] modules = blockLength.Select(n => new short[n]).ToArray();
@@ -115,6 +117,11 @@ namespace DeviceSimulator
                     }
                     break;
                 case 0x01:
+                    if (refuseSaves)
+                    {
+                        Log("SAVE REFUSED");
+                        return null;
+                    }
                     {
                         int index = BitConverter.ToInt16(f, 6);
                         modeNames[index] = Encoding.UTF8.GetString(f, 8, 20).TrimEnd('\0');
@@ -263,7 +270,7 @@ namespace DeviceSimulator
             int udpPort = 0;
             string ptyPath = null;
             uint model = 0x01;
-            bool dropFirst = false;
+            bool dropFirst = false, noSave = false;
             for (int i = 0; i < args.Length; i++)
             {
                 switch (args[i])
@@ -272,10 +279,11 @@ namespace DeviceSimulator
                     case "--pty": ptyPath = args[++i]; break;
                     case "--model": model = Convert.ToUInt32(args[++i], args[i].StartsWith("0x") ? 16 : 10); break;
                     case "--drop-first": dropFirst = true; break;
-                    default: Console.Error.WriteLine("usage: DeviceSimulator --udp <port> [--pty <path>] [--model <code>] [--drop-first]"); return 2;
+                    case "--no-save": noSave = true; break;
+                    default: Console.Error.WriteLine("usage: DeviceSimulator --udp <port> [--pty <path>] [--model <code>] [--drop-first] [--no-save]"); return 2;
                 }
             }
-            Device device = new Device(model, dropFirst);
+            Device device = new Device(model, dropFirst) { refuseSaves = noSave };
             if (ptyPath != null)
             {
                 new Thread(() => ServePty(device, ptyPath)) { IsBackground = true }.Start();
