@@ -32,6 +32,7 @@ namespace GARDENIA.UI
         private ToolStripMenuItem writePresetsItem;
         private SystemParamControlPanel systemParamControlPanel;
         private DataBackupMgtPanel dataBackupMgtPanel;
+        private EQView eqView;
         private TabControl tabControl;
         private StatusStrip statusStrip;
         private ToolStripStatusLabel stateLabel;
@@ -84,6 +85,8 @@ namespace GARDENIA.UI
             this.systemParamControlPanel = new SystemParamControlPanel { Dock = DockStyle.Top };
             this.dataBackupMgtPanel = new DataBackupMgtPanel();
             this.tabControl = new TabControl { Dock = DockStyle.Fill };
+            this.eqView = new EQView { Dock = DockStyle.Fill };
+            AddPage(eqView, localization["page.eq"]);
             AddPage(dataBackupMgtPanel, localization["panelSystem.dataBackupMgt"]);
 
             this.Controls.Add(this.tabControl);
@@ -94,6 +97,7 @@ namespace GARDENIA.UI
 
             systemParamControlPanel.Binding(mController, mainEvent);
             systemParamControlPanel.UpdateDisplayLanguage();
+            eqView.Binding(mController);
             dataBackupMgtPanel.Binding(mController, mainEvent);
             dataBackupMgtPanel.UpdateDisplayLanguage();
             mController.controllerEvent.RegisterHandler(ControllerEventHandler);
@@ -251,6 +255,7 @@ namespace GARDENIA.UI
         {
             systemParamControlPanel.UpdateUIFromData();
             dataBackupMgtPanel.UpdateUIFromData();
+            eqView.UpdateUIFromData();
             UpdateCommState();
         }
 
