@@ -3,6 +3,9 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 dotnet build stubs/DeviceSimulator/DeviceSimulator.csproj -c Release -nologo -v q
+dotnet build stubs/FirmwareProgrammer/FirmwareProgrammer.csproj -c Release -nologo -v q
+gcc -shared -fPIC -o stubs/ptyshim/libptyshim.so stubs/ptyshim/ptyshim.c -ldl
+export LD_PRELOAD="$PWD/stubs/ptyshim/libptyshim.so"
 dotnet build tests/GARDENIA.Tests/GARDENIA.Tests.csproj -c Release -nologo -v q
 export MONO_IOMAP=all
 runner=$(ls ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)

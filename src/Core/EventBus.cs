@@ -65,5 +65,7 @@ namespace GARDENIA.Core
         OutputMuteChanged,
         UploadDataToDevice,
         UpdateUIFromData,
+        FirmwareUpgradeCompleted,
+        FirmwareUpgradeOutput,
     }
 }

@@ -72,6 +72,13 @@ namespace GARDENIA.UI
                 this.deviceMenu.DropDownItems.Add(switchItem);
             }
             this.menuStrip.Items.Add(this.deviceMenu);
+            this.toolsMenu.DropDownItems.Add(localization["menu.firmwareUpgrade"], null, (s, e) =>
+            {
+                using (FirmwareUpgradeForm form = new FirmwareUpgradeForm())
+                {
+                    form.ShowDialog(this);
+                }
+            });
             this.menuStrip.Items.Add(this.toolsMenu);
 
             this.statusStrip = new StatusStrip();

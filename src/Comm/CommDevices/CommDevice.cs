@@ -65,5 +65,13 @@ namespace GARDENIA.Comm
             Send(data);
             return frameReceived.WaitOne(waitTime);
         }
+
+        /// <summary>
+        /// Waits for a complete frame without sending; true when one came in time.
+        /// </summary>
+        public bool WaitResponse(int waitTime)
+        {
+            return frameReceived.WaitOne(waitTime);
+        }
     }
 }

@@ -146,6 +146,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
         public enum PreDownloadStatusCode : uint
         {
             IAP_DSP_PRE_DOWNLOAD_STATUS_OK = 0x000,
+            Success = IAP_DSP_PRE_DOWNLOAD_STATUS_OK,
             IAP_DSP_PRE_DOWNLOAD_STATUS_CMD_LENGTH_ERROR = 0x100,
             IAP_DSP_PRE_DOWNLOAD_STATUS_CMD_RETRIES_ERROR = 0x101,
             IAP_DSP_PRE_DOWNLOAD_STATUS_CMD_DSP_INDEX_ERROR = 0x102,
@@ -173,6 +174,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
         public enum DownloadStatusCode : uint
         {
             IAP_DSP_DOWNLOAD_STATUS_OK = 0x000,
+            Success = IAP_DSP_DOWNLOAD_STATUS_OK,
             IAP_DSP_DOWNLOAD_STATUS_CMD_LENGTH_ERROR = 0x100,
             IAP_DSP_DOWNLOAD_STATUS_CMD_DSP_INDEX_ERROR = 0x101,
             IAP_DSP_DOWNLOAD_STATUS_CMD_ADDRESS_ERROR = 0x102,
@@ -189,6 +191,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
         public enum MCUFlashDownloadStatusCode : uint
         {
             IAP_DSP_MCU_FLASH_DOWNLOAD_STATUS_OK = 0x000,
+            Success = IAP_DSP_MCU_FLASH_DOWNLOAD_STATUS_OK,
             IAP_DSP_MCU_FLASH_DOWNLOAD_STATUS_CMD_LENGTH_ERROR = 0x100,
             IAP_DSP_MCU_FLASH_DOWNLOAD_STATUS_CMD_DSP_INDEX_ERROR = 0x101,
             IAP_DSP_MCU_FLASH_DOWNLOAD_STATUS_CMD_ADDRESS_ERROR = 0x102,
@@ -203,6 +206,11 @@ namespace GARDENIA.Comm.FirmwareUpgrade
         /// command byte at 4, then the payload. The length field counts the command byte plus the
         /// payload.
         /// </summary>
+        public enum WriteMCUProgrammingParamsResp : uint
+        {
+            Success = 0x000,
+        }
+
         protected enum CmdFrame
         { 
             Header1Index = 0,

@@ -100,6 +100,9 @@ namespace GARDENIA.Comm.FirmwareUpgrade
                     case FirmwareUpgradeProcess.DSPProgrammerParamsUpload:
                         rc = DspProgrammerParamsUpload((DspProgrammerParamsUploadTask)args.state);
                         break;
+                    case FirmwareUpgradeProcess.DSPDownload:
+                        rc = DspDownload((DownloadTask)args.state);
+                        break;
                     default:
                         break;
                 }
@@ -202,6 +205,37 @@ namespace GARDENIA.Comm.FirmwareUpgrade
             return true;
         }
        
+
+        /// <summary>
+        /// Writes the image straight into the DSP through the programmer's serial port: the file is
+        /// checked and loaded as for the programmer, then the baud rate is switched, and the
+        /// pre-download, the blocks and the CRC check follow.
+        /// </summary>
+        public bool DspDownload(DownloadTask task)
+        {
+            DspProgrammerDownloadTask fileTask = new DspProgrammerDownloadTask(null, task.CrcImageFilePath, false);
+            try
+            {
+                if (!CheckCrcFilePath(fileTask))
+                {
+                    OutputErrorInfoLine("CRC文件检测失败！");
+                    return false;
+                }
+                task.fileBuffer = fileTask.FileBuffer;
+                CloseCommDevice();
+                return InitPort(new RS232CommPort(task.CommPortName)) && UpdateBaudRate() && DSP_PreDownload()
+                    && DSP_Download(task) && DSP_EndDownload(task);
+            }
+            catch (Exception ex)
+            {
+                LogHelper.WriteInfo("DspDownload()...异常：{0}", ex.Message);
+                return false;
+            }
+            finally
+            {
+                CloseCommDevice();
+            }
+        }
 
         /// <summary>
         /// Returns false without queuing anything if a job is already running; the result comes
