@@ -149,6 +149,20 @@ namespace GARDENIA.Tests
         }
 
         [Fact]
+        public void CrcAndTlvSearch()
+        {
+            Assert.Equal(~0xCBF43926u, CrcImageHelper.CheckCRC(uint.MaxValue, Encoding.ASCII.GetBytes("123456789"), 0, 9));
+            byte[] buffer = new byte[8192];
+            Encoding.ASCII.GetBytes(CrcImageHelper.EnvAddrKeyword).CopyTo(buffer, 100);
+            byte[] tlvs = { 0x01, 0x00, 0x02, 0x00, 0xAA, 0xBB, 0x10, 0xBA, 0x03, 0x00, 1, 2, 3 };
+            tlvs.CopyTo(buffer, 108);
+            TLV_Type found = CrcImageHelper.TLV_FindBaseInfo(buffer, 50);
+            Assert.Equal(new byte[] { 1, 2, 3 }, found.value);
+            Assert.Equal(0x0001, CrcImageHelper.TLV_Find(0x0001, buffer, 50).type);
+            Assert.Null(CrcImageHelper.TLV_FindBaseInfo(new byte[8192], 0));
+        }
+
+        [Fact]
         public void BadImagesAndMissingPortsFail()
         {
             List<FirmwareUpgradeOutputArgs> output = new List<FirmwareUpgradeOutputArgs>();
