@@ -33,6 +33,21 @@ namespace GARDENIA.Misc
             {"serialPortName", "/dev/ttyS0"},
             {"programmerPortName", "/dev/ttyS1"},
             {"easyMode", "False"},
+            {"rtaMode", "0"},
+            {"spFftSize", "2"},
+            {"spWindow", "0"},
+            {"spAverageMode", "0"},
+            {"spScale", "0"},
+            {"spMap", "0"},
+            {"tfFftSize", "2"},
+            {"tfWindow", "0"},
+            {"tfAverageMode", "0"},
+            {"tfSmooth", "0"},
+            {"freqRespMap", "0"},
+            {"outputSignalType", "0"},
+            {"rtaInputDevice", "AudioLoopback"},
+            {"rtaOutputDevice", "AudioLoopback"},
+            {"loopbackDelay", "480"},
         };
 
         private Localization _localization;

@@ -33,6 +33,7 @@ namespace GARDENIA.UI
         private SystemParamControlPanel systemParamControlPanel;
         private DataBackupMgtPanel dataBackupMgtPanel;
         private EQView eqView;
+        private RTAPage rtaPage;
         private TabControl tabControl;
         private StatusStrip statusStrip;
         private ToolStripStatusLabel stateLabel;
@@ -95,6 +96,9 @@ namespace GARDENIA.UI
             this.eqView = new EQView { Dock = DockStyle.Fill };
             AddPage(eqView, localization["page.eq"]);
             AddPage(dataBackupMgtPanel, localization["panelSystem.dataBackupMgt"]);
+            this.rtaPage = new RTAPage { Dock = DockStyle.Fill };
+            AddPage(rtaPage, localization["page.rta"]);
+            this.FormClosing += (s, e) => rtaPage.SwitchRTA(false);
 
             this.Controls.Add(this.tabControl);
             this.Controls.Add(this.systemParamControlPanel);

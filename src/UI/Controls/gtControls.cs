@@ -39,7 +39,7 @@ namespace GARDENIA.UI
         /// </summary>
         public bool userGDIPaint { get; set; }
 
-        protected Image currImage
+        protected virtual Image currImage
         {
             get { return !Enabled ? backDisabled : isPressed ? backPressed : isHover ? backHover : backNormal; }
         }
@@ -99,6 +99,60 @@ namespace GARDENIA.UI
         {
             base.OnTextChanged(e);
             Invalidate();
+        }
+    }
+
+    /// <summary>
+    /// A gtButton that keeps a checked state, shown with the pressed image.
+    /// </summary>
+    public class gtCheckBox : gtButton
+    {
+        private bool _isChecked;
+
+        public event EventHandler CheckedChanged;
+
+        /// <summary>
+        /// A click toggles the state.
+        /// </summary>
+        public bool isAutoCheck { get; set; }
+        public bool isShowCheckedBackWhenDsiabled { get; set; }
+
+        public bool isChecked
+        {
+            get { return _isChecked; }
+            set
+            {
+                if (_isChecked != value)
+                {
+                    _isChecked = value;
+                    Invalidate();
+                    if (CheckedChanged != null)
+                    {
+                        CheckedChanged(this, EventArgs.Empty);
+                    }
+                }
+            }
+        }
+
+        protected override Image currImage
+        {
+            get
+            {
+                if (!Enabled)
+                {
+                    return isChecked && isShowCheckedBackWhenDsiabled ? backPressed : backDisabled;
+                }
+                return isChecked ? backPressed : base.currImage;
+            }
+        }
+
+        protected override void OnClick(EventArgs e)
+        {
+            if (isAutoCheck)
+            {
+                isChecked = !isChecked;
+            }
+            base.OnClick(e);
         }
     }
 
