@@ -174,6 +174,7 @@ namespace DeviceSimulator
                     {
                         int index = f[6];
                         if (index >= modules.Length) return null;
+                        Log("READ MODULE {0}", index);
                         payload.AddRange(BitConverter.GetBytes((short)index));
                         foreach (short v in modules[index]) payload.AddRange(BitConverter.GetBytes(v));
                     }

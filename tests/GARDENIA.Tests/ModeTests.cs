@@ -36,6 +36,28 @@ namespace GARDENIA.Tests
             }
         }
 
+        [Fact]
+        public void EasyModeReadsOnlyTheMusicModule()
+        {
+            Misc.Config config = Misc.Config.GetInstance();
+            using (Simulator simulator = new Simulator())
+            {
+                try
+                {
+                    config["easyMode"] = "True";
+                    MController controller = new MController(new EventBus());
+                    Assert.True(Simulator.Connect(controller, simulator.port).result);
+                    Assert.True(simulator.WaitFor(l => l == "READ MODULE 0"));
+                    Assert.False(simulator.WaitFor(l => l == "READ MODULE 1", 100));
+                    controller.Disconnect();
+                }
+                finally
+                {
+                    config["easyMode"] = "False";
+                }
+            }
+        }
+
         private static List<MDeviceMode> Presets()
         {
             KXEffectorModel first = KXModelTests.EditedModel(), second = new KXEffectorModel(null, null);
