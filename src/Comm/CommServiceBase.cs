@@ -54,11 +54,6 @@ namespace GARDENIA.Comm
             get { return device == null ? string.Empty : device.connectionInfo; }
         }
 
-        public bool isBusy
-        {
-            get { return worker.IsBusy; }
-        }
-
         /// <summary>
         /// A write acknowledgement (FE BB) or a whole read response.
         /// </summary>

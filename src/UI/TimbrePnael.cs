@@ -75,7 +75,7 @@ namespace GARDENIA.UI
             base.OnMouseWheel(e);
             if (canBeChanged && timbre != null)
             {
-                timbre.v = (short)Math.Max(0, Math.Min(timbre.v + Math.Sign(e.Delta), upperLimit));
+                LevelBar.Step(timbre, e.Delta, upperLimit);
                 Invalidate();
             }
         }

@@ -113,7 +113,7 @@ namespace GARDENIA.UI
             base.OnMouseWheel(e);
             if (canBeChanged && volume != null)
             {
-                volume.v = (short)Math.Max(0, Math.Min(volume.v + Math.Sign(e.Delta), upperLimit));
+                LevelBar.Step(volume, e.Delta, upperLimit);
                 Invalidate();
             }
         }

@@ -23,11 +23,6 @@ namespace GARDENIA.RTA.FFTW
             get { return Math.Sqrt(Real * Real + Imaginary * Imaginary); }
         }
 
-        public double Phase
-        {
-            get { return Math.Atan2(Imaginary, Real); }
-        }
-
         public Complex Conjugate
         {
             get { return new Complex(Real, -Imaginary); }

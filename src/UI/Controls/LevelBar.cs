@@ -35,5 +35,13 @@ namespace GARDENIA.UI
             int value = (int)Math.Round((double)(x - bar.Left) * param.max / Math.Max(bar.Width, 1));
             return (short)Math.Max(0, Math.Min(value, Math.Min(upperLimit, param.max)));
         }
+
+        /// <summary>
+        /// One wheel notch up or down, kept under the upper limit.
+        /// </summary>
+        public static void Step(ShortParam param, int delta, short upperLimit)
+        {
+            param.v = (short)Math.Max(0, Math.Min(param.v + Math.Sign(delta), upperLimit));
+        }
     }
 }
