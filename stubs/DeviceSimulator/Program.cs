@@ -56,6 +56,8 @@ namespace DeviceSimulator
         {
             lock (stateLock)
             {
+                // Each session starts in plain text: a plain handshake ends an earlier session's key.
+                if (encrypted && IsPlainHandshake(frame)) encrypted = false;
                 if (encrypted) Xor(frame);
                 if (frame[frame.Length - 1] != CheckSum(frame))
                 {
@@ -100,7 +102,7 @@ namespace DeviceSimulator
             {
                 case 0x30:
                     Log(value == 0 ? "OFFLINE" : value == 1 ? "CONNECT" : "HEARTBEAT");
-                    if (value == 1) encrypted = false;
+                    if (value != 2) encrypted = false;
                     break;
                 case 0x28:
                     key = (byte)((value & 0xFF) ^ ((value >> 8) & 0xFF));
@@ -144,6 +146,12 @@ namespace DeviceSimulator
                     break;
             }
             return ack;
+        }
+
+        static bool IsPlainHandshake(byte[] f)
+        {
+            return f.Length == 9 && f[3] == Write && f[4] == SystemModule && f[5] == 0x30
+                && f[6] == 1 && f[7] == 0 && f[8] == CheckSum(f);
         }
 
         static int ParamIndex(byte module, byte addr)

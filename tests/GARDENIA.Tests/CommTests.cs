@@ -34,9 +34,26 @@ namespace GARDENIA.Tests
                 model.main.eqGroup.eqList[2].gainIndex = 130;
                 model.main.UpdateEQParam(model.main.eqGroup.eqList[2]);
                 Assert.True(simulator.WaitFor(l => l.StartsWith("WRITE EQ module=1 band=2") && l.Contains("gain=130")));
+                model.main.hpf.freqParam.v = 25;
+                Assert.True(simulator.WaitFor(l => l == "WRITE PARAM module=1 addr=0x02 value=25"));
                 controller.Disconnect();
                 Assert.True(simulator.WaitFor(l => l == "OFFLINE"));
                 Assert.Equal(CommState.Idle, controller.commState);
+                // The device keeps what was written; a second session reads it back over the offline edits.
+                for (int session = 0; session < 2; session++)
+                {
+                    system.musicVolume.v = 5;
+                    model.main.eqGroup.eqList[2].gainIndex = 10;
+                    model.main.hpf.freqParam.v = 3;
+                    completed = Simulator.Connect(controller, simulator.port);
+                    Assert.True(completed.result, completed.message);
+                    system = controller.currEffectorModel.system;
+                    model = (KXEffectorModel)controller.currEffectorModel;
+                    Assert.Equal(77, system.musicVolume.v);
+                    Assert.Equal(130, model.main.eqGroup.eqList[2].gainIndex);
+                    Assert.Equal(25, model.main.hpf.freqParam.v);
+                    controller.Disconnect();
+                }
             }
         }
 
