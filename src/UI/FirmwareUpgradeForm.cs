@@ -24,6 +24,7 @@ namespace GARDENIA.UI
         private readonly TextBox outputBox = new TextBox { Location = new Point(10, 140), Size = new Size(560, 260), Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical };
         private readonly Label resultLabel = new Label { Location = new Point(10, 408), Width = 560 };
         private readonly List<Button> buttons = new List<Button>();
+        private DspProgrammerParamsUploadTask readTask;
 
         public FirmwareUpgradeForm()
         {
@@ -81,7 +82,7 @@ namespace GARDENIA.UI
             }
             else if (process == FirmwareUpgradeProcess.DSPProgrammerParamsUpload)
             {
-                task = new DspProgrammerParamsUploadTask(port);
+                task = readTask = new DspProgrammerParamsUploadTask(port);
             }
             else
             {
@@ -106,6 +107,16 @@ namespace GARDENIA.UI
             FirmwareUpgradeCompletedArgs completed = state as FirmwareUpgradeCompletedArgs;
             if (completed != null)
             {
+                if (completed.result && completed.process == FirmwareUpgradeProcess.DSPProgrammerParamsUpload)
+                {
+                    DspProgrammerDownloadParams read = readTask.downloadParams;
+                    outputBox.AppendText(string.Join(Environment.NewLine, new[] {
+                        string.Format(localization["firmware.fileLength"], Comm.FirmwareUpgrade.Utils.Uint32ToHexString(read.crcBinFileLength)),
+                        string.Format(localization["firmware.binSize"], Comm.FirmwareUpgrade.Utils.Uint32ToHexString(read.crcBinSize)),
+                        string.Format(localization["firmware.envAddr"], Comm.FirmwareUpgrade.Utils.Uint32ToHexString(read.envAddr)),
+                        string.Format(localization["firmware.crc"], Comm.FirmwareUpgrade.Utils.Uint32ToHexString(read.binCrc)),
+                        string.Format(localization["firmware.remarks"], read.remarks.TrimEnd('\0')), string.Empty }));
+                }
                 resultLabel.Text = localization[completed.result ? "firmware.success" : "firmware.failure"];
                 resultLabel.ForeColor = completed.result ? Color.DarkGreen : Color.DarkRed;
                 buttons.ForEach(b => b.Enabled = true);

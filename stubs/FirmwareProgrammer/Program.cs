@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Threading;
 
 namespace FirmwareProgrammer
@@ -128,7 +129,8 @@ namespace FirmwareProgrammer
                     {
                         parameters = payload;
                         uint fileLength = U32(payload, 24), binSize = U32(payload, 28), env = U32(payload, 32), binCrc = U32(payload, 36);
-                        Log("PARAMS file 0x{0:X8} bin 0x{1:X8} env 0x{2:X8} crc 0x{3:X8}", fileLength, binSize, env, binCrc);
+                        Log("PARAMS file 0x{0:X8} bin 0x{1:X8} env 0x{2:X8} crc 0x{3:X8} remarks {4}", fileLength, binSize, env, binCrc,
+                            Encoding.UTF8.GetString(payload, 40, 64).TrimEnd('\0'));
                         Log("MCU FLASH crc 0x{0:X8}", Crc(uint.MaxValue, mcuFlash, (int)Math.Min(fileLength, (uint)FlashSize)));
                     }
                     Answer(cmd, BitConverter.GetBytes(payload.Length == parameters.Length ? 0u : 0x100u));

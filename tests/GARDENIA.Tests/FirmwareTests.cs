@@ -5,8 +5,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading;
+using System.Windows.Forms;
 using GARDENIA.Comm.FirmwareUpgrade;
 using GARDENIA.Core;
+using GARDENIA.UI;
 using Xunit;
 
 namespace GARDENIA.Tests
@@ -101,6 +103,24 @@ namespace GARDENIA.Tests
             return completed.result;
         }
 
+        /// <summary>
+        /// Read in the firmware dialog on the given port; returns the output box once it ends.
+        /// </summary>
+        private static string ReadInForm(FirmwareUpgradeForm form, string portName)
+        {
+            ComboBox ports = SystemPanelTests.Field<ComboBox>(form, "portBox");
+            ports.SelectedIndex = ports.Items.Add(new RS232CommPort(portName));
+            Label result = SystemPanelTests.Field<Label>(form, "resultLabel");
+            SystemPanelTests.Invoke(form, "Start", FirmwareUpgradeProcess.DSPProgrammerParamsUpload);
+            Stopwatch watch = Stopwatch.StartNew();
+            while (result.Text.Length == 0 && watch.ElapsedMilliseconds < 60000)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+            return SystemPanelTests.Field<TextBox>(form, "outputBox").Text;
+        }
+
         [Fact]
         public void DownloadThenReadTheParameters()
         {
@@ -115,14 +135,22 @@ namespace GARDENIA.Tests
                 Assert.Contains(string.Format("MCU FLASH crc 0x{0:X8}", Crc(padded, padded.Length)), programmer.Lines());
                 Assert.Contains(output, o => o.content.StartsWith("Write Flash Sector") && o.content.Contains("0x0007F000"));
 
-                DspProgrammerParamsUploadTask read = new DspProgrammerParamsUploadTask(new RS232CommPort(programmer.portName));
-                Assert.True(Run(FirmwareUpgradeProcess.DSPProgrammerParamsUpload, read));
-                Assert.Equal((uint)padded.Length, read.downloadParams.crcBinFileLength);
-                Assert.Equal(20480u, read.downloadParams.crcBinSize);
-                Assert.Equal((uint)EnvAddr, read.downloadParams.envAddr);
-                Assert.Equal(Crc(padded, 20480), read.downloadParams.binCrc);
-                Assert.Equal("474152444549494100000001".Length, read.deviceId.ToString().Length);
-                Assert.Equal("4741524445", read.deviceId.ToString().Substring(0, 10));
+                using (FirmwareUpgradeForm form = new FirmwareUpgradeForm())
+                {
+                    string shown = ReadInForm(form, programmer.portName);
+                    DspProgrammerParamsUploadTask read = SystemPanelTests.Field<DspProgrammerParamsUploadTask>(form, "readTask");
+                    Assert.Equal((uint)padded.Length, read.downloadParams.crcBinFileLength);
+                    Assert.Equal(20480u, read.downloadParams.crcBinSize);
+                    Assert.Equal((uint)EnvAddr, read.downloadParams.envAddr);
+                    Assert.Equal(Crc(padded, 20480), read.downloadParams.binCrc);
+                    Assert.Equal("4741524445", read.deviceId.ToString().Substring(0, 10));
+                    // The dialog shows what the programmer was sent: PARAMS file .. bin .. env .. crc .. remarks ..
+                    string[] sent = programmer.Lines().Last(l => l.StartsWith("PARAMS")).Split(' ');
+                    Assert.Contains(string.Format("File length = {0}\r\nBin size = {1}\r\nEnv address = {2}\r\nCRC = {3}\r\nRemarks = {4}",
+                        sent[2], sent[4], sent[6], sent[8], Path.GetFileName(image)).Replace("\r\n", Environment.NewLine), shown);
+                    Assert.Contains("MCU UID = " + read.deviceId, shown);
+                    Assert.DoesNotContain("File length", ReadInForm(form, "/dev/gardenia-none"));
+                }
 
                 int flashLines = programmer.Lines().Count(l => l.StartsWith("FLASH"));
                 Assert.True(Run(FirmwareUpgradeProcess.DSPProgrammerDownload,

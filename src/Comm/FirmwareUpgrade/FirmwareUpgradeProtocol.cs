@@ -201,16 +201,16 @@ namespace GARDENIA.Comm.FirmwareUpgrade
             IAP_DSP_MCU_FLASH_DOWNLOAD_STATUS_UNKONOWN_ERROR = 0xFFFFFFFF,
         }
 
-        /// <summary>
-        /// Byte offsets in a frame: two header bytes, a little-endian UInt16 length at 2-3, the
-        /// command byte at 4, then the payload. The length field counts the command byte plus the
-        /// payload.
-        /// </summary>
         public enum WriteMCUProgrammingParamsResp : uint
         {
             Success = 0x000,
         }
 
+        /// <summary>
+        /// Byte offsets in a frame: two header bytes, a little-endian UInt16 length at 2-3, the
+        /// command byte at 4, then the payload. The length field counts the command byte plus the
+        /// payload.
+        /// </summary>
         protected enum CmdFrame
         { 
             Header1Index = 0,
