@@ -17,7 +17,8 @@ namespace GARDENIA.Tools
 
         public static void OpenDirectory(string dir)
         {
-            Open(isWindows ? "explorer.exe" : "xdg-open", "\"" + dir + "\"");
+            // Full and without the closing separator: a backslash before the closing quote escapes it.
+            Open(isWindows ? "explorer.exe" : "xdg-open", "\"" + Path.GetFullPath(dir).TrimEnd('\\', '/') + "\"");
         }
 
         /// <summary>

@@ -103,6 +103,43 @@ namespace GARDENIA.Tests
         }
 
         [Fact]
+        public void OpenFileLocationOpensTheBackupFolder()
+        {
+            string bin = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(bin);
+            string log = Path.Combine(bin, "opened");
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" >> " + log + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            try
+            {
+                string name = "Open " + Guid.NewGuid().ToString("N").Substring(0, 6);
+                SaveAs(name);
+                string file = panel.GetCurrModeFileFullPath(name), kx = Path.GetDirectoryName(Path.GetFullPath(file));
+                foreach (string row in new[] { name, "Echo 1" })
+                {
+                    Select(row);
+                    SystemPanelTests.Invoke(panel, "tsmi_Click", SystemPanelTests.Field<object>(panel, "tsmiOpenFileLocation"), EventArgs.Empty);
+                }
+                Assert.True(controller.SwitchDeviceModel(DeviceModel.ELVIRA_ES5Ultra));
+                panel.UpdateUIFromData();
+                Assert.Equal(0, grid.Rows.Count);
+                SystemPanelTests.Invoke(panel, "dgvFile_MouseClick", grid, new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0));
+                string ultra = Path.GetDirectoryName(Path.GetFullPath(panel.GetCurrModeFileFullPath("x")));
+                for (int i = 0; i < 100 && (!File.Exists(log) || File.ReadAllLines(log).Length < 3); i++) System.Threading.Thread.Sleep(50);
+                Assert.Equal(new[] { kx, kx, ultra }, File.ReadAllLines(log));
+                Assert.True(Directory.Exists(ultra));
+                File.Delete(file);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                Directory.Delete(bin, true);
+            }
+        }
+
+        [Fact]
         public void ImportRefusesOtherFilesAndPrivateDataIsNotExported()
         {
             string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
