@@ -15,6 +15,10 @@ namespace GARDENIA.UI
     /// </summary>
     public class RTAPage : UserControl
     {
+        /// <summary>
+        /// The colour of each group's trace, A to E; the group switches show the same colours.
+        /// </summary>
+        private static readonly Color[] groupColors = { Color.LightGreen, Color.Gold, Color.DeepSkyBlue, Color.Violet, Color.Orange };
         private static readonly string[] settingKeys = { "rtaMode", "spFftSize", "spWindow", "spAverageMode", "spScale", "spMap",
             "tfFftSize", "tfWindow", "tfAverageMode", "tfSmooth", "freqRespMap", "outputSignalType" };
 
@@ -32,13 +36,18 @@ namespace GARDENIA.UI
             syncContext = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
             AudioRTAParam.audioParam = LoadParam(Config.GetInstance());
             engine = new RTAEngine(AudioRTAParam.audioParam, int.Parse(Config.GetInstance()["loopbackDelay"]));
+            engine.groups[0].isShow = true;
             traceGroups = engine.groups.Select((g, i) => new TraceGroup { group = g.group, Location = new Point(10 + 160 * i, 54) }).ToArray();
             Controls.AddRange(new Control[] { rtaSwitch, inputLevel, delayLabel, tracePanel });
             Controls.AddRange(traceGroups);
             for (int i = 0; i < traceGroups.Length; i++)
             {
                 int index = i;
-                traceGroups[i].GroupShowChangedHandler += (s, e) => engine.groups[index].isShow = ((ShowChangedEventArgs)e)._isShow;
+                traceGroups[i].GroupShowChangedHandler += (s, e) =>
+                {
+                    engine.groups[index].isShow = ((ShowChangedEventArgs)e)._isShow;
+                    tracePanel.Invalidate();
+                };
                 traceGroups[i].GroupCurrIndexChangedHandler += (s, e) => SelectTrace(index, ((GroupCurrIndexChangedEventArgs)e)._currIndex);
                 traceGroups[i].UpdateGroupTraceUI(engine.groups[i]);
             }
@@ -47,7 +56,15 @@ namespace GARDENIA.UI
             rtaSwitch.Click += (s, e) => SwitchRTA(!engine.running);
             tracePanel.Paint += TracePanel_Paint;
             Resize += (s, e) => tracePanel.Size = new Size(Math.Max(Width - 20, 1), Math.Max(Height - 110, 1));
-            engine.LevelChanged += level => syncContext.Post(s => { inputLevel.level = (double)s; inputLevel.isShowLevel = true; }, level);
+            // Levels posted before a stop arrive after it: only a running RTA shows them.
+            engine.LevelChanged += level => syncContext.Post(s =>
+            {
+                if (engine.running)
+                {
+                    inputLevel.level = (double)s;
+                    inputLevel.isShowLevel = true;
+                }
+            }, level);
             engine.TraceUpdated += group => syncContext.Post(TraceUpdated, group);
             engine.DelayMeasured += index => syncContext.Post(s => delayLabel.Text = string.Format(localization["rta.delay"],
                 Delay.GetLabel((short)s, engine.param.sampleRate)), index);
@@ -93,7 +110,11 @@ namespace GARDENIA.UI
             if (on)
             {
                 SaveParam(Config.GetInstance(), engine.param);
-                engine.Start();
+                if (!engine.Start())
+                {
+                    gtMessageBox.ShowMessage(FindForm(), string.Format(localization["rta.noSoundCard"], engine.param.inputDeviceDescription,
+                        engine.param.outputDeviceDescription), "GARDENIA", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
             }
             else
             {
@@ -110,6 +131,7 @@ namespace GARDENIA.UI
             engine.groups[group].currIndex = trace;
             engine.activeGroup = group;
             traceGroups[group].isActive = true;
+            tracePanel.Invalidate();
         }
 
         private void TraceUpdated(object state)
@@ -121,17 +143,27 @@ namespace GARDENIA.UI
         }
 
         /// <summary>
-        /// The active group's current trace over 20 Hz to 20 kHz, -120 dB to +20 dB.
+        /// The current trace of each shown group, the active one on top, over 20 Hz to 20 kHz,
+        /// -120 dB to +20 dB.
         /// </summary>
         private void TracePanel_Paint(object sender, PaintEventArgs e)
         {
-            TraceGroupBase group = engine.groups[engine.activeGroup];
-            RefTraceInfoBase trace = group.GetTrace(group.currIndex);
-            if (!trace.isValid)
+            foreach (int index in Enumerable.Range(0, engine.groups.Length).OrderBy(i => i == engine.activeGroup))
             {
-                return;
+                TraceGroupBase group = engine.groups[index];
+                RefTraceInfoBase trace = group.GetTrace(group.currIndex);
+                if (group.isShow && trace.isValid)
+                {
+                    using (Pen pen = new Pen(groupColors[index]))
+                    {
+                        DrawTrace(e.Graphics, pen, trace.data);
+                    }
+                }
             }
-            double[] data = trace.data;
+        }
+
+        private void DrawTrace(Graphics graphics, Pen pen, double[] data)
+        {
             int n = (data.Length - 1) * 2, width = tracePanel.Width, height = tracePanel.Height;
             PointF[] points = new PointF[width];
             for (int x = 0; x < width; x++)
@@ -140,7 +172,7 @@ namespace GARDENIA.UI
                 int bin = Math.Min(data.Length - 1, (int)Math.Round(freq * n / engine.param.sampleRate));
                 points[x] = new PointF(x, (float)((20 - Math.Max(Math.Min(data[bin], 20), -120)) / 140 * height));
             }
-            e.Graphics.DrawLines(Pens.LightGreen, points);
+            graphics.DrawLines(pen, points);
         }
     }
 }

@@ -1,6 +1,10 @@
 using System;
 using System.Linq;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
 using System.Threading;
+using System.Windows.Forms;
 using GARDENIA.RTA.Core;
 using GARDENIA.UI;
 using GARDENIA.UI.RTA;
@@ -135,6 +139,99 @@ namespace GARDENIA.Tests
             Assert.True(SystemPanelTests.Field<RTARadio>(view, "rdoTrace2").isSignal);
             Assert.False(SystemPanelTests.Field<RTARadio>(view, "rdoTrace0").isSignal);
             Assert.True(SystemPanelTests.Field<RTARadio>(view, "rdoTrace2").isChecked);
+        }
+    }
+
+    public class RTAPageTests
+    {
+        private static T Field<T>(object owner, string name)
+        {
+            return SystemPanelTests.Field<T>(owner, name);
+        }
+
+        private static void Pump(Func<bool> until)
+        {
+            for (int i = 0; i < 500 && !until(); i++)
+            {
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Picks the slot as a click does, runs the RTA until the slot holds a trace, then stops it:
+        /// the input level meter is left cleared.
+        /// </summary>
+        private static void Capture(RTAPage page, TraceGroup group, string slot)
+        {
+            RTARadio radio = Field<RTARadio>(group, slot);
+            radio.Checked = true;
+            page.SwitchRTA(true);
+            Pump(() => radio.isSignal);
+            page.SwitchRTA(false);
+            int passes = 0;
+            Pump(() => ++passes > 10);
+            Assert.False(Field<AudioInputLevel>(page, "inputLevel").isShowLevel);
+        }
+
+        private static bool Shows(Control graph, Color color)
+        {
+            using (Bitmap bitmap = new Bitmap(graph.Width, graph.Height))
+            {
+                Rectangle all = new Rectangle(0, 0, graph.Width, graph.Height);
+                graph.DrawToBitmap(bitmap, all);
+                BitmapData data = bitmap.LockBits(all, ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+                int[] pixels = new int[graph.Width * graph.Height];
+                Marshal.Copy(data.Scan0, pixels, 0, pixels.Length);
+                bitmap.UnlockBits(data);
+                return pixels.Contains(color.ToArgb());
+            }
+        }
+
+        [Fact]
+        public void GraphFollowsShownGroupsAndSlotsAndAMissingCardKeepsItOff()
+        {
+            using (Form form = new Form { ClientSize = new Size(820, 300) })
+            {
+                RTAPage page = new RTAPage { Dock = DockStyle.Fill };
+                form.Controls.Add(page);
+                form.Show();
+                TraceGroup[] groups = Field<TraceGroup[]>(page, "traceGroups");
+                Control graph = Field<Control>(page, "tracePanel");
+                int redrawn = 0;
+                graph.Invalidated += (s, e) => redrawn++;
+
+                Capture(page, groups[0], "rdoTrace1");
+                Capture(page, groups[1], "rdoTrace2");
+                Field<gtCheckBox>(groups[1], "chkBoxSwitch").isChecked = true;
+                Assert.True(Shows(graph, Color.LightGreen));
+                Assert.True(Shows(graph, Color.Gold));
+                // Each change redraws the graph at once, the RTA being off.
+                int before = redrawn;
+                Field<gtCheckBox>(groups[1], "chkBoxSwitch").isChecked = false;
+                Assert.True(redrawn > before);
+                Assert.True(Shows(graph, Color.LightGreen));
+                Assert.False(Shows(graph, Color.Gold));
+
+                before = redrawn;
+                Field<RTARadio>(groups[0], "rdoTrace0").Checked = true;
+                Assert.True(redrawn > before);
+                Assert.False(Shows(graph, Color.LightGreen));
+                Field<RTARadio>(groups[0], "rdoTrace1").Checked = true;
+                Assert.True(Shows(graph, Color.LightGreen));
+
+                page.engine.param.inputDeviceDescription = "Missing card";
+                try
+                {
+                    Assert.Equal(1, BackupPanelTests.Answer(DialogResult.OK, () => page.SwitchRTA(true)));
+                    Assert.False(page.engine.running);
+                    Assert.Equal("RTA off", Field<Control>(page, "rtaSwitch").Text);
+                }
+                finally
+                {
+                    Misc.Config.GetInstance()["rtaInputDevice"] = AudioLoopback.DeviceName;
+                }
+            }
         }
     }
 }

@@ -43,15 +43,24 @@ namespace GARDENIA.RTA.Core
             get { return isRunning; }
         }
 
-        public void Start()
+        /// <summary>
+        /// False, with nothing started, when the sound cards that param names are not there.
+        /// </summary>
+        public bool Start()
         {
             if (isRunning)
             {
-                return;
+                return true;
+            }
+            if (param.outputDeviceDescription != AudioLoopback.DeviceName || param.inputDeviceDescription != AudioLoopback.DeviceName)
+            {
+                Tools.LogHelper.WriteInfo("RTAEngine.Start()... no sound card \"{0}\" / \"{1}\"", param.outputDeviceDescription, param.inputDeviceDescription);
+                return false;
             }
             isRunning = true;
             thread = new Thread(Run) { IsBackground = true, Name = "RTA" };
             thread.Start();
+            return true;
         }
 
         public void Stop()
@@ -67,12 +76,6 @@ namespace GARDENIA.RTA.Core
         private void Run()
         {
             int n = param.fftSize, bins = n / 2 + 1, sr = param.sampleRate;
-            if (param.outputDeviceDescription != AudioLoopback.DeviceName || param.inputDeviceDescription != AudioLoopback.DeviceName)
-            {
-                Tools.LogHelper.WriteInfo("RTAEngine.Run()... no sound card \"{0}\" / \"{1}\"", param.outputDeviceDescription, param.inputDeviceDescription);
-                isRunning = false;
-                return;
-            }
             AudioLoopback card = new AudioLoopback(sr, loopbackDelay);
             SignalGenerator generator = param.CreateSignalGenerator();
             FFT fft = new FFT(n);
