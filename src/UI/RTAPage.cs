@@ -36,6 +36,7 @@ namespace GARDENIA.UI
             syncContext = SynchronizationContext.Current ?? new WindowsFormsSynchronizationContext();
             AudioRTAParam.audioParam = LoadParam(Config.GetInstance());
             engine = new RTAEngine(AudioRTAParam.audioParam, int.Parse(Config.GetInstance()["loopbackDelay"]));
+            // The group that is active at start is shown, so what the RTA measures is drawn.
             engine.groups[0].isShow = true;
             traceGroups = engine.groups.Select((g, i) => new TraceGroup { group = g.group, Location = new Point(10 + 160 * i, 54) }).ToArray();
             Controls.AddRange(new Control[] { rtaSwitch, inputLevel, delayLabel, tracePanel });

@@ -112,12 +112,7 @@ namespace GARDENIA.Tests
             ports.SelectedIndex = ports.Items.Add(new RS232CommPort(portName));
             Label result = SystemPanelTests.Field<Label>(form, "resultLabel");
             SystemPanelTests.Invoke(form, "Start", FirmwareUpgradeProcess.DSPProgrammerParamsUpload);
-            Stopwatch watch = Stopwatch.StartNew();
-            while (result.Text.Length == 0 && watch.ElapsedMilliseconds < 60000)
-            {
-                Application.DoEvents();
-                Thread.Sleep(20);
-            }
+            RTAPageTests.Pump(() => result.Text.Length > 0);
             return SystemPanelTests.Field<TextBox>(form, "outputBox").Text;
         }
 

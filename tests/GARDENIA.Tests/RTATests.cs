@@ -144,12 +144,7 @@ namespace GARDENIA.Tests
 
     public class RTAPageTests
     {
-        private static T Field<T>(object owner, string name)
-        {
-            return SystemPanelTests.Field<T>(owner, name);
-        }
-
-        private static void Pump(Func<bool> until)
+        internal static void Pump(Func<bool> until)
         {
             for (int i = 0; i < 500 && !until(); i++)
             {
@@ -164,14 +159,14 @@ namespace GARDENIA.Tests
         /// </summary>
         private static void Capture(RTAPage page, TraceGroup group, string slot)
         {
-            RTARadio radio = Field<RTARadio>(group, slot);
+            RTARadio radio = SystemPanelTests.Field<RTARadio>(group, slot);
             radio.Checked = true;
             page.SwitchRTA(true);
             Pump(() => radio.isSignal);
             page.SwitchRTA(false);
             int passes = 0;
             Pump(() => ++passes > 10);
-            Assert.False(Field<AudioInputLevel>(page, "inputLevel").isShowLevel);
+            Assert.False(SystemPanelTests.Field<AudioInputLevel>(page, "inputLevel").isShowLevel);
         }
 
         private static bool Shows(Control graph, Color color)
@@ -196,28 +191,28 @@ namespace GARDENIA.Tests
                 RTAPage page = new RTAPage { Dock = DockStyle.Fill };
                 form.Controls.Add(page);
                 form.Show();
-                TraceGroup[] groups = Field<TraceGroup[]>(page, "traceGroups");
-                Control graph = Field<Control>(page, "tracePanel");
+                TraceGroup[] groups = SystemPanelTests.Field<TraceGroup[]>(page, "traceGroups");
+                Control graph = SystemPanelTests.Field<Control>(page, "tracePanel");
                 int redrawn = 0;
                 graph.Invalidated += (s, e) => redrawn++;
 
                 Capture(page, groups[0], "rdoTrace1");
                 Capture(page, groups[1], "rdoTrace2");
-                Field<gtCheckBox>(groups[1], "chkBoxSwitch").isChecked = true;
+                SystemPanelTests.Field<gtCheckBox>(groups[1], "chkBoxSwitch").isChecked = true;
                 Assert.True(Shows(graph, Color.LightGreen));
                 Assert.True(Shows(graph, Color.Gold));
                 // Each change redraws the graph at once, the RTA being off.
                 int before = redrawn;
-                Field<gtCheckBox>(groups[1], "chkBoxSwitch").isChecked = false;
+                SystemPanelTests.Field<gtCheckBox>(groups[1], "chkBoxSwitch").isChecked = false;
                 Assert.True(redrawn > before);
                 Assert.True(Shows(graph, Color.LightGreen));
                 Assert.False(Shows(graph, Color.Gold));
 
                 before = redrawn;
-                Field<RTARadio>(groups[0], "rdoTrace0").Checked = true;
+                SystemPanelTests.Field<RTARadio>(groups[0], "rdoTrace0").Checked = true;
                 Assert.True(redrawn > before);
                 Assert.False(Shows(graph, Color.LightGreen));
-                Field<RTARadio>(groups[0], "rdoTrace1").Checked = true;
+                SystemPanelTests.Field<RTARadio>(groups[0], "rdoTrace1").Checked = true;
                 Assert.True(Shows(graph, Color.LightGreen));
 
                 page.engine.param.inputDeviceDescription = "Missing card";
@@ -225,7 +220,7 @@ namespace GARDENIA.Tests
                 {
                     Assert.Equal(1, BackupPanelTests.Answer(DialogResult.OK, () => page.SwitchRTA(true)));
                     Assert.False(page.engine.running);
-                    Assert.Equal("RTA off", Field<Control>(page, "rtaSwitch").Text);
+                    Assert.Equal("RTA off", SystemPanelTests.Field<Control>(page, "rtaSwitch").Text);
                 }
                 finally
                 {
