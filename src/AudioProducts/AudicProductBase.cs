@@ -30,7 +30,7 @@ namespace GARDENIA.AudioProducts
         }
         public override int GetHashCode()
         {
-            return (brand + model).GetHashCode();
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(brand + model);
         }
 
         public virtual string basicInfo

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Diagnostics;
 using GARDENIA.Core;
 using GARDENIA.Comm;
@@ -341,7 +342,7 @@ namespace GARDENIA.Common
                     foreach (string vk3FilePath in vk3FilePathList)
                     {
                         string fileName = Path.GetFileNameWithoutExtension(vk3FilePath);
-                        if (intersections.Contains(fileName))//交集
+                        if (intersections.Contains(fileName, StringComparer.OrdinalIgnoreCase))//交集
                         {
                             string fileName_ = Path.GetFileNameWithoutExtension(vk3FilePath);
                             string destFilePath = destDir + fileName_ + "_VK3.xml";
@@ -371,7 +372,7 @@ namespace GARDENIA.Common
                     foreach (string vk5FilePath in vk5FilePathList)
                     {
                         string fileName = Path.GetFileNameWithoutExtension(vk5FilePath);
-                        if (intersections.Contains(fileName))//交集
+                        if (intersections.Contains(fileName, StringComparer.OrdinalIgnoreCase))//交集
                         {
                             string fileName_ = Path.GetFileNameWithoutExtension(vk5FilePath);
                             string destFilePath = destDir + fileName_ + "_VK5.xml";
@@ -484,7 +485,7 @@ namespace GARDENIA.Common
                 {
                     string fileNameWithoutExtensionB = Path.GetFileNameWithoutExtension(fileB);
 
-                    if (fileNameWithoutExtensionA == fileNameWithoutExtensionB)//文件名相同，注意：文件名才是预设存储的名字
+                    if (string.Equals(fileNameWithoutExtensionA, fileNameWithoutExtensionB, StringComparison.OrdinalIgnoreCase))//文件名相同，注意：文件名才是预设存储的名字
                     {
                         intersection.Add(fileNameWithoutExtensionA);
                     }

@@ -135,12 +135,16 @@ namespace GARDENIA.Common
                 _hpfPoint = new HPFPoint(module.hpf, eqGraphicHelper.GetFilterLocation(module.hpf));
                 allPointList.Add(_hpfPoint);
             }
+            else
+                _hpfPoint = null;
 
             if (module.lpf != null)
             {
                 _lpfPoint = new LPFPoint(module.lpf, eqGraphicHelper.GetFilterLocation(module.lpf));
                 allPointList.Add(_lpfPoint);
             }
+            else
+                _lpfPoint = null;
 
             // A fixed snapshot. Call this again after the module's bands or filters change.
             _allPointList = allPointList.ToArray();

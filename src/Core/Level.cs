@@ -156,8 +156,7 @@ namespace GARDENIA.Core
             maxLevel = maxLevel_;
 
             singLevel = new Level(moduleIndex, address, (byte)(address + 2), dataChanged, maxLevel);
-            // Both outputs are built with the same level and phase addresses.
-            discoLevel = new Level(moduleIndex, address, (byte)(address + 2), dataChanged, maxLevel);
+            discoLevel = new Level(moduleIndex, (byte)(address + 1), (byte)(address + 3), dataChanged, maxLevel);
         }
         public void CopyFrom(OutputLevel other)
         {

@@ -64,7 +64,7 @@ namespace GARDENIA.Core
             float d;
             if (float.TryParse(str, out d))
             {
-                short value = (short)Math.Round(d - minClipThresholdValue, 1, MidpointRounding.AwayFromZero);
+                short value = (short)Math.Round(d - minClipThresholdValue, 0, MidpointRounding.AwayFromZero);
 
                 return Utils.ConstrainMax(value, MaxClipThreshold);
             }

@@ -83,10 +83,9 @@ namespace GARDENIA.Core
             if (double.TryParse(str, out d))
             {
                 // Rounding to one decimal and then casting to short truncates toward zero, so
-                // -30.4 dB with base -30 gives index 0, and values below the base can come out
-                // negative.
+                // -30.4 dB with base -30 gives index 0; values below the base give index 0.
                 short value = (short)(Math.Round(d - thresholdBase, 1, MidpointRounding.AwayFromZero));
-                return Utils.ConstrainMax(value, maxThreshold); ;
+                return Utils.ConstrainValue(value, (short)0, maxThreshold); ;
             }
             // -1 marks text that cannot be parsed; callers must test for it before using the
             // result as an index.
@@ -102,7 +101,7 @@ namespace GARDENIA.Core
             if (double.TryParse(str, out d))
             {
                 short value = (short)(Math.Round(d - thresholdBase, 1, MidpointRounding.AwayFromZero));
-                return Utils.ConstrainMax(value, maxThreshold); ;
+                return Utils.ConstrainValue(value, (short)0, maxThreshold); ;
             }
             return -1;
         }
@@ -128,7 +127,7 @@ namespace GARDENIA.Core
                 }
 
                 short value = (short)(Math.Round(dB - thresholdBase, 1, MidpointRounding.AwayFromZero));
-                return Utils.ConstrainMax(value, maxThreshold); ;
+                return Utils.ConstrainValue(value, (short)0, maxThreshold); ;
             }
             return -1;
         }

@@ -303,27 +303,36 @@ namespace GARDENIA.Effectors
         }
 
         /// <summary>
-        /// Always writes currEffectorType, even when called for the next model. The as-casts give
-        /// null on a family mismatch instead of throwing.
+        /// Writes the serialize type of the model it is called for. The as-casts give null on a
+        /// family mismatch instead of throwing.
         /// </summary>
         private byte[] EffectorSeralizeToBinary(
             GARDENIA.Common.EffectorModelBase effectorModel, Boolean isContainAllSystemData, DeviceModel deviceModel)
         {
             Debug.Assert(effectorModel != null);
+            string effectorType = new BelreLioEffectorModel(deviceModel).currModelSeralizeType;
 
             switch (deviceModel)
             {
                 case DeviceModel.M_Audio:
+                case DeviceModel.K320:
+                case DeviceModel.A300:
+                case DeviceModel.K220:
+                case DeviceModel.ELVIRA_ES5Pro:
+                case DeviceModel.ELVIRA_ES5Ultra:
+                case DeviceModel.VELTAVIA_GARDENIA:
+                    return KX.KXDataStorage.Effector2Buffer(
+                        effectorModel as KX.KXEffectorModel, effectorType, isContainAllSystemData);
                 case DeviceModel.VHi:
                 case DeviceModel.V0:
                 case DeviceModel.V5:
                 case DeviceModel.E300:
                     return VX.VXDataStorage.Effector2Buffer(
-                        effectorModel as VX.VXEffectorModel, currEffectorType, isContainAllSystemData);
+                        effectorModel as VX.VXEffectorModel, effectorType, isContainAllSystemData);
                 case DeviceModel.M5Pro:
                 case DeviceModel.A100:
                     return MX.MXDataStorage.Effector2Buffer(
-                        effectorModel as MX.MXEffectorModel, currEffectorType, isContainAllSystemData);
+                        effectorModel as MX.MXEffectorModel, effectorType, isContainAllSystemData);
                 default:
                     {
                         throw new Exception("未知效果器型号!");
@@ -349,7 +358,7 @@ namespace GARDENIA.Effectors
         /// </summary>
         public static bool CheckVKxEffectorPresetModel(string model)
         {
-            if ((model == "VKx") || (model == "VK5") || (model == "VK3") || (model == "A300")
+            if ((model == "VKx") || (model == "VK5") || (model == "VK3") || (model == "A300") || (model == "M-Audio")
                 || (model == "ELVIRA ES5 Pro") || (model == "ELVIRA ES5 Ultra") || (model == "VELTAVIA GARDENIA"))
             {
                 return true;
@@ -358,12 +367,13 @@ namespace GARDENIA.Effectors
         }
 
         /// <summary>
-        /// M_Audio goes to the KX loader here but to the VX writer on save.
+        /// M_Audio goes to the KX loader, as it goes to the KX writer on save.
         /// </summary>
         private GARDENIA.Common.EffectorModelBase DeseralizeToEffectorFromBuffer(
             byte[] buffer, Boolean isContainAllSystemData, DeviceModel deviceModel)
         {
             Debug.Assert(buffer != null);
+            string effectorType = new BelreLioEffectorModel(deviceModel).currModelSeralizeType;
 
             switch (deviceModel)
             {
@@ -371,6 +381,9 @@ namespace GARDENIA.Effectors
                 case DeviceModel.K320:
                 case DeviceModel.A300:
                 case DeviceModel.K220:
+                case DeviceModel.ELVIRA_ES5Pro:
+                case DeviceModel.ELVIRA_ES5Ultra:
+                case DeviceModel.VELTAVIA_GARDENIA:
                     return KX.KXDataStorage.Buffer2Effector(
                         buffer, CheckVKxEffectorPresetModel, isContainAllSystemData);
                 case DeviceModel.VHi:
@@ -378,11 +391,11 @@ namespace GARDENIA.Effectors
                 case DeviceModel.V5:
                 case DeviceModel.E300:
                     return VX.VXDataStorage.Buffer2Effector(
-                        buffer, currEffectorType, isContainAllSystemData);
+                        buffer, effectorType, isContainAllSystemData);
                 case DeviceModel.M5Pro:
                 case DeviceModel.A100:
                     return MX.MXDataStorage.Buffer2Effector(
-                       buffer, currEffectorType, isContainAllSystemData);
+                       buffer, effectorType, isContainAllSystemData);
                 default:
                     {
                         throw new Exception("未知效果器型号!");
@@ -400,7 +413,7 @@ namespace GARDENIA.Effectors
             switch (currFamily)
             {
                 case MEffectorFamily.KX:
-                    return GARDENIA.Effectors.KX.KXDataStorage.LoadFromFile(filePath, CheckVKxEffectorPresetModel);
+                    return GARDENIA.Effectors.KX.KXDataStorage.LoadFromFile(filePath, CheckVKxEffectorPresetModel, isContainAllSystemData);
                 case MEffectorFamily.VX:
                     return GARDENIA.Effectors.VX.VXDataStorage.LoadFromFile(filePath, this.currEffectorType);
                 case MEffectorFamily.MX:

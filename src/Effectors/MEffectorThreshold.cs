@@ -122,7 +122,7 @@ namespace GARDENIA.Effectors
             { DeviceModel.VHi,  new Threshold(VHiThresholdBase, VXThresholdMax) },
             { DeviceModel.V0,   new Threshold(DefaultThresholdBase, VXThresholdMax) },
             { DeviceModel.V5,   new Threshold(DefaultThresholdBase, VXThresholdMax) },
-            { DeviceModel.E300, new Threshold(DefaultThresholdBase, VXThresholdMax) },
+            { DeviceModel.E300, new Threshold(E300ThresholdBase, VXThresholdMax) },
             { DeviceModel.M5Pro, new Threshold(MXThresholdBase, MXThresholdMax) },
             { DeviceModel.A100, new Threshold(MXThresholdBase, MXThresholdMax) }
         };

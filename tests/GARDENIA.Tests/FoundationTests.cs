@@ -143,6 +143,7 @@ namespace GARDENIA.Tests
                 new Loudspeaker("B", "M", 500, 12, 8).label);
             Assert.Equal("Brand: B, Model: M", new Microphone("B", "M").label);
             Assert.StartsWith("Power amplifier: ", new PowerAmplifier("B", "M", 500, 8, 1f).basicInfo);
+            Assert.Single(new HashSet<AudicProductBase> { new Microphone("Brand", "M1"), new Microphone("BRAND", "m1") });
         }
     }
 

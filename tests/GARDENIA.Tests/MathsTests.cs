@@ -163,6 +163,13 @@ namespace GARDENIA.Tests
             ThresholdHelper threshold = new ThresholdHelper(-30);
             Assert.Equal("-10 dBu", threshold.GetThresholdLabelIndBu(20));
             Assert.Equal(20, threshold.CalcThresholdIndexFromTextIndBu("-10 dBu"));
+            Assert.Equal(0, threshold.CalcThresholdIndexFromTextIndB("-32 dB"));
+            List<DataParamChangedArgs> outputs = new List<DataParamChangedArgs>();
+            OutputLevel output = new OutputLevel(2, 10, (s, e) => outputs.Add(e));
+            output.singLevel.level.v = 1;
+            output.discoLevel.level.v = 1;
+            output.discoLevel.phase.v = 0;
+            Assert.Equal(new byte[] { 10, 11, 13 }, outputs.Select(e => e.param.addr));
             Assert.Equal(DataUtils.compressorAttackList.Length - 1, ParamGetIndexHelper.CalcAttackIndexFromText("1000 ms"));
             Assert.Equal(Array.IndexOf(DataUtils.compressorReleaseList, 8.0), ParamGetIndexHelper.CalcReleaseIndexFromText("8×"));
             Assert.Equal(Array.IndexOf(DataUtils.compressorRatioList, 4.0), ParamGetIndexHelper.CalcRatioIndexFromText("4.1"));

@@ -212,6 +212,23 @@ namespace GARDENIA.Tests
             model.currModel = DeviceModel.VHi;
             Assert.Equal("-30 dB", threshold.GetThresholdLabelIndB(0));
             Assert.Equal(21, threshold.maxLevel);
+            model.currModel = DeviceModel.E300;
+            Assert.Equal("-36 dB", threshold.GetThresholdLabelIndB(0));
+        }
+
+        [Fact]
+        public void SerializerWritesAndReadsEachKxModelUnderItsType()
+        {
+            BelreLioEffectorModel model = new BelreLioEffectorModel(DeviceModel.K320);
+            MEffectorSeralizer serializer = new MEffectorSeralizer(model);
+            KXEffectorModel edited = KXModelTests.EditedModel();
+            model.nextModel = DeviceModel.ELVIRA_ES5Pro;
+            Assert.Contains("type=\"ELVIRA ES5 Pro\"", Encoding.UTF8.GetString(serializer.NextEffectorSeralizeToBinary(edited, false)));
+            foreach (DeviceModel kx in new[] { DeviceModel.K320, DeviceModel.M_Audio, DeviceModel.VELTAVIA_GARDENIA })
+            {
+                model.currModel = kx;
+                KXModelTests.AssertSameData(edited, (KXEffectorModel)serializer.DeseralizeToCurrEffectorFromBuffer(serializer.CurrEffectorSeralizeToBinary(edited, false)));
+            }
         }
     }
 

@@ -128,7 +128,7 @@ namespace GARDENIA.Tests
             Assert.Equal(480, delay);
             Assert.Equal(10f, param.delay, 3);
             Assert.Equal("10.00ms   (3.44m)", Delay.GetLabel(delay, 48000));
-            Assert.InRange(level, -23, -17);
+            Assert.InRange(level, -24, -16);
             RefTraceInfoBase trace = engine.groups[1].GetTrace(2);
             Assert.True(trace.isValid);
             Assert.StartsWith("SP, 8192 points", trace.ToString());

@@ -94,9 +94,9 @@ namespace GARDENIA.Effectors.KX
             }
         }
 
-        public static EffectorModelBase LoadFromFile(string filePath, Func<string, bool> checkModel)
+        public static EffectorModelBase LoadFromFile(string filePath, Func<string, bool> checkModel, bool isContainAllSystemData = false)
         {
-            return Buffer2Effector(File.ReadAllBytes(filePath), checkModel, false);
+            return Buffer2Effector(File.ReadAllBytes(filePath), checkModel, isContainAllSystemData);
         }
 
         private static short[] ParseShorts(string text)
