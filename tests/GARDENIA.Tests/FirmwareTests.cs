@@ -122,6 +122,7 @@ namespace GARDENIA.Tests
             string image = MakeImage();
             byte[] padded = File.ReadAllBytes(image).Concat(Enumerable.Repeat((byte)0xFF, 100)).ToArray();
             using (Programmer programmer = new Programmer())
+            using (FileStream openElsewhere = new FileStream(image, FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite))
             {
                 List<FirmwareUpgradeOutputArgs> output = new List<FirmwareUpgradeOutputArgs>();
                 Assert.True(Run(FirmwareUpgradeProcess.DSPProgrammerDownload,
@@ -183,6 +184,8 @@ namespace GARDENIA.Tests
             Assert.Equal(new byte[] { 1, 2, 3 }, found.value);
             Assert.Equal(0x0001, CrcImageHelper.TLV_Find(0x0001, buffer, 50).type);
             Assert.Null(CrcImageHelper.TLV_FindBaseInfo(new byte[8192], 0));
+            Assert.Equal((byte)FirmwareUpgradeProtocol.FUCommmand.DSPEndDownload, FirmwareUpgradeProtocol.GetDSPEndDownloadCmd()[4]);
+            Assert.Equal(new byte[] { (byte)FirmwareUpgradeProtocol.FUCommmand.DSPDownload, 3, 0, 0, 0 }, FirmwareUpgradeProtocol.GetDSPDownloadCmd(3).Skip(4).Take(5));
         }
 
         [Fact]

@@ -7,6 +7,7 @@ using System.Threading;
 using GARDENIA.AudioProducts;
 using GARDENIA.Comm;
 using GARDENIA.Comm.CentralControl;
+using GARDENIA.Comm.CommDevices;
 using GARDENIA.Comm.Net;
 using GARDENIA.Common;
 using GARDENIA.Effectors;
@@ -64,8 +65,14 @@ namespace GARDENIA.Tests
                 Assert.Equal(new byte[] { 9, 8 }, got);
             }
             Assert.True(disconnected.WaitOne(3000));
-            client.Close();
+            // Close releases a client whose connect failed.
             listener.Stop();
+            ManualResetEvent refused = new ManualResetEvent(false);
+            client.ConnectionRefused += (s, e) => refused.Set();
+            client.Connect(IPAddress.Loopback, port);
+            Assert.True(refused.WaitOne(3000));
+            client.Close();
+            Assert.Null(SystemPanelTests.Field<TcpClient>(client, "_client"));
         }
 
         [Fact]
@@ -83,6 +90,11 @@ namespace GARDENIA.Tests
             Assert.Equal(a.bindPort, args.remoteEndPoint.Port);
             a.Close();
             b.Close();
+            UDPDevice device = new UDPDevice(CommServiceBase.CheckFrameIsCompleted, new List<byte>());
+            Assert.True(device.Open());
+            device.Close();
+            Assert.True(device.Open());
+            device.Close();
         }
     }
 

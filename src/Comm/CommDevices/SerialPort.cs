@@ -123,7 +123,7 @@ namespace GARDENIA.Comm.CommDevices
 
                 byte[] buffer = new byte[buflen];
 
-                sp.Read(buffer, 0, buflen);
+                Array.Resize(ref buffer, sp.Read(buffer, 0, buflen));
 
                 LogHelper.WriteDebug("SerialPort.Recv(). Data Received OK : {0}", Utils.ByteArrayToHexStr(buffer, " "));
 

@@ -101,6 +101,11 @@ namespace GARDENIA.Comm.CommDevices
         private void InitClient()
         {
             LogHelper.WriteInfo("UDPDevice.InitClient()...port:{0}", Net.UDPClient.DefBindPort);
+            if (udpClient == null)
+            {
+                udpClient = new GARDENIA.Comm.Net.UDPClient();
+                udpClient.DatagramReceived += udpClient_DatagramReceived;
+            }
             udpClient.Init(GARDENIA.Comm.Net.UDPClient.DefBindPort);
             LogHelper.WriteInfo("UDPDevice.InitClient()...Bind port:{0}", udpClient.bindPort);
         }
@@ -136,8 +141,7 @@ namespace GARDENIA.Comm.CommDevices
                 udpClient.Close();
                 LogHelper.WriteDebug("UDPDevice.Close(). OK");
 
-                // After Close, udpClient is null, so calling Open again throws inside InitClient
-                // and returns false.
+                // After Close, udpClient is null until Open builds a new one in InitClient.
                 udpClient = null;
             }
             

@@ -455,14 +455,15 @@ namespace GARDENIA.Comm.FirmwareUpgrade
 
         public static byte[] GetDSPDownloadCmd(byte dspIndex)
         {
-            byte[] cmdBuffer = GetCmd(FUCommmand.DSPPreDownload,
-                0);
+            byte[] cmdBuffer = GetCmd(FUCommmand.DSPDownload,
+                4);
+            FillUint32ToBuffer(cmdBuffer, (int)CmdFrame.PayloadIndex, dspIndex);
             return cmdBuffer;            
         }
 
         public static byte[] GetDSPEndDownloadCmd()
         {
-            byte[] cmdBuffer = GetCmd(FUCommmand.DSPPreDownload,
+            byte[] cmdBuffer = GetCmd(FUCommmand.DSPEndDownload,
                 0);
             return cmdBuffer;
         }

@@ -269,7 +269,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
             }
             FileInfo info = new FileInfo(task.CrcImageFilePath);
 
-            using (FileStream fStream = File.Open(task.CrcImageFilePath, FileMode.Open))
+            using (FileStream fStream = File.Open(task.CrcImageFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 int length = (int)fStream.Length;
                 // 文件长度非4K对齐，则补至4K对齐
@@ -297,7 +297,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
                 }
             }
 
-            if (task.FileBuffer == null || task.FileBuffer.Length < 4096)
+            if (task.FileBuffer == null || info.Length < 4096)
             {
                 LogHelper.WriteInfo("CRC镜像文件 {0} 大小错误，不能小于4K！", info.Name);
                 return false;

@@ -66,9 +66,8 @@ namespace GARDENIA.Comm.Net
         /// <param name="remotePort">Port number of the remote end point ID.</param>
         public IAsyncResult Connect(IPAddress remoteIPAddress, int remotePort)
         {
-            // Close only acts while the socket reports connected. A client whose connect is still
-            // pending is simply replaced here and never closed.
-            if (Connected) Close();
+            // Any earlier client, connected, pending, failed or dropped, is closed first.
+            Close();
             _client = new TcpClient();
             _client.NoDelay = noDelay;
             // A value of 0, the default, means no send timeout.
@@ -86,7 +85,7 @@ namespace GARDENIA.Comm.Net
         /// </summary>
         public void Close()
         {
-            if (Connected)
+            if (_client != null)
             {
                 _client.Close();
                 _client = null;
@@ -125,21 +124,23 @@ namespace GARDENIA.Comm.Net
         private void HandleDataReceived(IAsyncResult ar)
         {
             // When Close or Disconnected has already cleared _client, a pending read completes
-            // here and is dropped without touching the stream.
-            if (_client == null || !_client.Connected) return;
+            // here and is dropped without touching the stream; a socket that no longer reports
+            // connected is closed as a disconnect.
+            if (_client == null) return;
+            if (!_client.Connected) { Disconnected(); return; }
             NetworkStream ns = _client.GetStream();
 
             int bytesRead = 0;
             try
             {
                 // EndRead returns how many bytes were actually read, which can be fewer than the
-                // buffer length. If it throws, the read loop ends without raising
-                // ServerDisconnected.
+                // buffer length. If it throws, the read loop ends as a disconnect.
                 bytesRead = ns.EndRead(ar);//返回实际读取到的字节总数
             }
             catch (Exception ex)//操作系统关闭连接导致信息读取失败
             {
                 LogHelper.WriteDebug("TCPClient.ReceiveCallback()...Exception: ", ex);
+                Disconnected();
                 return;
             }
 
@@ -148,8 +149,6 @@ namespace GARDENIA.Comm.Net
              这是需要将其当作连接断开处理。否则该socket将变成一个死掉的连接，并消耗系统资源 */
             if (bytesRead == 0)
             {
-                // Only a zero-byte read raises ServerDisconnected. A failed read just logs and
-                // returns, leaving the client in place.
                 Disconnected();
                 return;
             }
@@ -181,7 +180,7 @@ namespace GARDENIA.Comm.Net
         /// </summary>
         private void Disconnected()
         {
-            if (Connected)
+            if (_client != null)
             {
                 _client.Close();
                 _client = null;
@@ -307,7 +306,6 @@ namespace GARDENIA.Comm.Net
                 {
                     try
                     {
-                        // Close releases the socket only if it still reports connected.
                         Close();
                         if (_client != null)
                             _client = null;

@@ -99,19 +99,16 @@ namespace GARDENIA.Comm.Net
                 catch (Exception ex)
                 {
                     Tools.LogHelper.WriteDebug("UDPClient.ReceiveCallback()...Exception: ", ex);
-                    // A failed EndReceive ends the receive loop; no further BeginReceive is
-                    // issued.
-                    return;
-                }
-
-                if (dataGram == null || remoteEP == null)
-                {
-                    return;
+                    // A failed EndReceive drops only that datagram; the next receive is still
+                    // posted below.
                 }
 
                 // Handlers run on the I/O callback thread, and the next receive is only posted
                 // after they return.
-                RaiseDataReceived(remoteEP, dataGram);
+                if (dataGram != null && remoteEP != null)
+                {
+                    RaiseDataReceived(remoteEP, dataGram);
+                }
 
                 try
                 {
