@@ -196,9 +196,15 @@ namespace GARDENIA.Tests
             Assert.Equal("10.00ms   (3.44m)", Delay.GetLabel(480, 48000));
             Assert.Equal(480, delay.CalcDelayIndex("10ms"));
             Assert.Equal(140, delay.CalcDelayIndex("1m"));
+            Assert.Equal(140, delay.CalcDelayIndex("1 m"));
             Assert.Equal(48, delay.CalcDelayIndex("1"));
             Assert.Equal(-1, delay.CalcDelayIndex(" "));
             Assert.Equal(-1, delay.CalcDelayIndex("x ms"));
+            delay.delayOffset = Delay.maxOffset;
+            delay.UpdateSr(96000);
+            Assert.Equal(Delay.maxOffset, delay.delayOffset);
+            delay.Init(96000, 200);
+            Assert.Equal(Delay.maxOffset, delay.delayOffset);
         }
     }
 }

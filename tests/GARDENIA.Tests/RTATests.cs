@@ -226,6 +226,7 @@ namespace GARDENIA.Tests
                 {
                     Misc.Config.GetInstance()["rtaInputDevice"] = AudioLoopback.DeviceName;
                 }
+                SystemPanelTests.Field<AudioInputLevel>(page, "inputLevel").Width = 78;
             }
         }
     }

@@ -541,8 +541,8 @@ namespace GARDENIA.RTA.Core
             float num;
             if (Single.TryParse(str, out num))
             {
-                short offset = (short)Math.Round(num / AmpOffsetScale, 1, MidpointRounding.AwayFromZero);
-                short apo = Math.Min(Math.Max(offset, TransferAmpOffsetIndexLowerLimit), TransferAmpOffsetIndexUpperLimit);
+                double offset = Math.Round(num / AmpOffsetScale, 1, MidpointRounding.AwayFromZero);
+                short apo = (short)Math.Min(Math.Max(offset, TransferAmpOffsetIndexLowerLimit), TransferAmpOffsetIndexUpperLimit);
                 return (short)(apo - TransferAmpOffsetIndexLowerLimit);
             }
             // -1 lies outside 0 to 720, so callers can tell that parsing failed.

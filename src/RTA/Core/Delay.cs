@@ -36,8 +36,8 @@ namespace GARDENIA.RTA.Core
                         if (sr != _sr)
                         {
                             // Rescales to keep the same time, e.g. 480 samples at 48000 become 960
-                            // at 96000. The result is not clamped again.
-                            _delayOffset = (short)(_delayOffset * sr / _sr);
+                            // at 96000. The result is clamped to maxOffset again.
+                            _delayOffset = (short)Math.Min(_delayOffset * sr / _sr, maxOffset);
                             _sr = sr;
                         }
                     }
@@ -60,10 +60,9 @@ namespace GARDENIA.RTA.Core
                             delayTime = 0;
                         }
                         _sr = sr;
-                        // Samples = ms * sr / 1000, e.g. 2.5 ms at 48000 gives 120. This path does
-                        // not clamp to maxOffset, and an unsupported rate returns silently with
-                        // nothing changed.
-                        _delayOffset = (short)Math.Round(Math.Round(delayTime * sr / Kilo, 1, MidpointRounding.AwayFromZero));
+                        // Samples = ms * sr / 1000, e.g. 2.5 ms at 48000 gives 120, clamped to
+                        // maxOffset. An unsupported rate returns silently with nothing changed.
+                        _delayOffset = (short)Math.Min(Math.Round(Math.Round(delayTime * sr / Kilo, 1, MidpointRounding.AwayFromZero)), maxOffset);
                     }
                     return;
             }
@@ -108,11 +107,11 @@ namespace GARDENIA.RTA.Core
             }
             set
             {
-                // Rounds to one decimal first, then to a whole sample. The short cast happens
-                // before clamping, so very large values can wrap.
-                short d = (short)Math.Round(Math.Round(value * sr / Kilo, 1, MidpointRounding.AwayFromZero));
+                // Rounds to one decimal first, then to a whole sample, and clamps before the short
+                // cast.
+                double d = Math.Round(Math.Round(value * sr / Kilo, 1, MidpointRounding.AwayFromZero));
 
-                _delayOffset = Math.Min(Math.Max(d, (short)0), maxOffset);
+                _delayOffset = (short)Math.Min(Math.Max(d, 0), maxOffset);
             }
         }
 
@@ -186,6 +185,11 @@ namespace GARDENIA.RTA.Core
                 return -1;
             }
             text = items[0];
+            // "0 m" and "0.25 ms" keep their unit.
+            if (items.Length > 1 && (items[1] == TimeUnit || items[1] == DistanceUnit))
+            {
+                text += items[1];
+            }
             // "ms" is tested before "m" because "ms" also ends with "m".
             if (text.EndsWith(TimeUnit))
             {//时间

@@ -167,9 +167,10 @@ namespace GARDENIA.RTA.Core
             else
             {
                 // A single block at least audioLength long replaces the buffer with its first
-                // audioLength samples. recvDataLength is left unchanged here.
+                // audioLength samples.
                 Array.Copy(leftCh, this._audioDataBuffer.left, this._audioLengthToCalcDelay);
                 Array.Copy(rightCh, this._audioDataBuffer.right, this._audioLengthToCalcDelay);
+                this._recvDataLength = this._audioLengthToCalcDelay;
                 this._isRecvData = false;
                 return true;
             }

@@ -77,17 +77,19 @@ namespace GARDENIA.UI.RTA
                 if (_isShowTick != value)
                 {
                     _isShowTick = value;
+                    Invalidate();
                 }
             }
         }
 
         /// <summary>
-        /// Writes the fields directly instead of going through the level setter, so the cached bar
-        /// width is not recomputed; the bar stays hidden until isShowLevel is set again.
+        /// Writes the fields directly instead of going through the level setter; the bar stays
+        /// hidden until isShowLevel is set again, and then empty until a level arrives.
         /// </summary>
         public void Reset()
         {
             _level = minLevel;
+            levelWidth = 0;
             _isShowLevel = false;
             Invalidate();
             Update();
@@ -252,8 +254,19 @@ namespace GARDENIA.UI.RTA
                 tickLines[i].Y = levelRect.Bottom;
             }
 
+            levelWidth = CalcLevelWidth(_level);
             InitColorBlend();
 
+            if (linearGradientBrush != null)
+            {
+                linearGradientBrush.Dispose();
+                linearGradientBrush = null;
+            }
+            // A control too narrow for a bar has no brush, and PaintLevel then draws no bar.
+            if (levelRect.Width <= 0)
+            {
+                return;
+            }
             // The brush spans the whole levelRect, so a partial bar shows the colours of its own
             // positions rather than a squeezed full gradient.
             linearGradientBrush = new LinearGradientBrush(levelRect,
@@ -344,6 +357,10 @@ namespace GARDENIA.UI.RTA
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing && (linearGradientBrush != null))
+            {
+                linearGradientBrush.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -240,7 +240,7 @@ namespace GARDENIA.UI.RTA
                 {
                     if (this.signal_checked != null)
                     {
-                        g.DrawImage(this.signal_checked, rc);
+                        g.DrawImage(this.signal_checked, this.ClientRectangle);
                     }
                     else
                     {
@@ -252,7 +252,7 @@ namespace GARDENIA.UI.RTA
                 {
                     if (this.signal_unchecked != null)
                     {
-                        g.DrawImage(this.signal_unchecked, rc);
+                        g.DrawImage(this.signal_unchecked, this.ClientRectangle);
                     }
                     else
                     {
@@ -267,7 +267,7 @@ namespace GARDENIA.UI.RTA
                 {
                     if (this.nosignal_checked != null)
                     {
-                        g.DrawImage(this.nosignal_checked, rc);
+                        g.DrawImage(this.nosignal_checked, this.ClientRectangle);
                     }
                     else
                     {
@@ -279,7 +279,7 @@ namespace GARDENIA.UI.RTA
                 {
                     if (this.nosignal_unchecked != null)
                     {
-                        g.DrawImage(this.nosignal_unchecked, rc);
+                        g.DrawImage(this.nosignal_unchecked, this.ClientRectangle);
                     }
                     else
                     {

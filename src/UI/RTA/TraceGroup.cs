@@ -467,6 +467,11 @@ namespace GARDENIA.UI.RTA
             {
                 components.Dispose();
             }
+            if (disposing)
+            {
+                toolTip.Dispose();
+                active_pen.Dispose();
+            }
             base.Dispose(disposing);
         }
 
