@@ -316,7 +316,7 @@ namespace GARDENIA.UI {
                     // confirmation. When offline, it is copied into the editor model, the graphs
                     // are rebuilt, and the UI is refreshed.
                     if (mController.isConnected) {
-                        if (DialogResult.OK == gtMessageBox.ShowMessage(FindForm(), string.Format(string.Format(localization["panelSystem.dataBackupMgt.askForLoadAndOverwriteData"], loadDesc), new object[] { }), "GARDENIA", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning)) {
+                        if (DialogResult.OK == gtMessageBox.ShowMessage(FindForm(), string.Format(localization["panelSystem.dataBackupMgt.askForLoadAndOverwriteData"], loadDesc), "GARDENIA", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning)) {
                             LogHelper.WriteDebug("Fire Update Data Event()...");
                             mainEventBus.NotifyObeserver(new UploadDataToDeviceArgs(tempModel));
                         }
@@ -376,6 +376,8 @@ namespace GARDENIA.UI {
         }
 
         private void BeginDoDropFile() {
+            // One press arms one drag, whether or not it starts.
+            readyToDragDrop = false;
             string fileName = dgvFile.CurrentRow.Cells[1].Value.ToString();
             string fullFileName = GetCurrModeFileFullPath(fileName);
             if (File.Exists(fullFileName)) {
@@ -384,7 +386,7 @@ namespace GARDENIA.UI {
             } else {
                 // The file behind the row is gone, so the user is offered removal of the stale
                 // entry instead of a drag.
-                if (DialogResult.OK == gtMessageBox.ShowMessage(FindForm(), string.Format(localization["panelSystem.dataBackupMgt.failedToLoadDataAndFileDataError"], fileName), "GARDENIA", MessageBoxButtons.OKCancel, MessageBoxIcon.Error)) {
+                if (DialogResult.OK == gtMessageBox.ShowMessage(FindForm(), string.Format(localization["panelSystem.dataBackupMgt.fileNotExist"], fileName), "GARDENIA", MessageBoxButtons.OKCancel, MessageBoxIcon.Error)) {
                     DeleteHandler(fileName);
                 }
             }

@@ -25,8 +25,8 @@ namespace GARDENIA.UI
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         private static extern int SendMessage(IntPtr hWnd,
                 int msg, int wParam, [MarshalAs(UnmanagedType.LPWStr)] string lParam);
-        [DllImport("user32.dll")]
-        private static extern bool SendMessage(IntPtr hwnd, int msg, int wParam, StringBuilder lParam);
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        private static extern bool SendMessage(IntPtr hwnd, int msg, StringBuilder wParam, int lParam);
         [DllImport("user32.dll")]
         private static extern bool GetComboBoxInfo(IntPtr hwnd, ref COMBOBOXINFO pcbi);
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
@@ -217,13 +217,13 @@ namespace GARDENIA.UI
                 // Get the comboBox info
                 GetComboBoxInfo(control.Handle, ref comboBoxInfo);
                 // Get the cue banner from the Edit control portion of the combobox          
-                SendMessage(comboBoxInfo.hwndItem, EM_GETCUEBANNER, 0, s);
+                SendMessage(comboBoxInfo.hwndItem, EM_GETCUEBANNER, s, s.Capacity);
 
             }
             else
             {
                 // Get the cue banner from the control
-                SendMessage(control.Handle, EM_GETCUEBANNER, 0, s);
+                SendMessage(control.Handle, EM_GETCUEBANNER, s, s.Capacity);
             }
 
             return s.ToString();

@@ -100,6 +100,19 @@ namespace GARDENIA.Tests
             Assert.Equal(1, Answer(DialogResult.OK, () => SystemPanelTests.Invoke(panel, "tsmi_Click", SystemPanelTests.Field<object>(panel, "tsmiDelete"), EventArgs.Empty)));
             Assert.False(File.Exists(path));
             Assert.DoesNotContain(grid.Rows.Cast<DataGridViewRow>(), r => (string)r.Cells[1].Value == name);
+
+            // Dragging a backup whose file is gone offers its removal once.
+            SaveAs(name);
+            File.Delete(path);
+            Select(name);
+            Assert.Equal(1, Answer(DialogResult.Cancel, () =>
+            {
+                SystemPanelTests.Invoke(panel, "dgvFile_CellMouseDown", grid, new DataGridViewCellMouseEventArgs(1, 0, 5, 5, new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0)));
+                for (int i = 0; i < 2; i++)
+                {
+                    SystemPanelTests.Invoke(panel, "dgvFile_CellMouseMove", grid, new DataGridViewCellMouseEventArgs(1, 0, 60, 60, new MouseEventArgs(MouseButtons.None, 0, 60, 60, 0)));
+                }
+            }));
         }
 
         [Fact]
@@ -180,9 +193,14 @@ namespace GARDENIA.Tests
         [Fact]
         public void LoadingABackupOnlineUploadsItToTheDevice()
         {
+            string braces = "Braces {" + Guid.NewGuid().ToString("N").Substring(0, 6) + "}";
+            SaveAs(braces);
             using (Simulator simulator = new Simulator())
             {
                 Assert.True(Simulator.Connect(controller, simulator.port).result);
+                Select(braces);
+                Assert.Equal(1, Answer(DialogResult.Cancel, () => Click("btnLoad")));
+                File.Delete(panel.GetCurrModeFileFullPath(braces));
                 Select("Echo 2");
                 CommProcessCompletedArgs completed = Simulator.WaitForEvent<CommProcessCompletedArgs>(controller,
                     () => Assert.Equal(1, Answer(DialogResult.OK, () => Click("btnLoad"))));
