@@ -82,9 +82,9 @@ namespace GARDENIA.Core
             double d;
             if (double.TryParse(str, out d))
             {
-                // Rounding to one decimal and then casting to short truncates toward zero, so
-                // -30.4 dB with base -30 gives index 0; values below the base give index 0.
-                short value = (short)(Math.Round(d - thresholdBase, 1, MidpointRounding.AwayFromZero));
+                // Rounds to the nearest whole dB, so -29.6 dB with base -30 gives index 0 and
+                // -29.4 dB gives 1; values below the base give index 0.
+                short value = (short)(Math.Round(d - thresholdBase, 0, MidpointRounding.AwayFromZero));
                 return Utils.ConstrainValue(value, (short)0, maxThreshold); ;
             }
             // -1 marks text that cannot be parsed; callers must test for it before using the
@@ -100,7 +100,7 @@ namespace GARDENIA.Core
             double d;
             if (double.TryParse(str, out d))
             {
-                short value = (short)(Math.Round(d - thresholdBase, 1, MidpointRounding.AwayFromZero));
+                short value = (short)(Math.Round(d - thresholdBase, 0, MidpointRounding.AwayFromZero));
                 return Utils.ConstrainValue(value, (short)0, maxThreshold); ;
             }
             return -1;
