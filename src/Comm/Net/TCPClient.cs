@@ -307,8 +307,6 @@ namespace GARDENIA.Comm.Net
                     try
                     {
                         Close();
-                        if (_client != null)
-                            _client = null;
                     }
                     catch (SocketException)
                     {
