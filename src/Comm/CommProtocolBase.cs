@@ -77,7 +77,7 @@ namespace GARDENIA.Comm
 		
 		protected enum DataFrame : uint
 		{
-			HeaderIndex = (uint)0,
+			HeaderIndex = 0,
 			IdentityIndex = 1,
 			LengthIndex = 2,
 			CmdTypeIndex = 3,
@@ -139,7 +139,7 @@ namespace GARDENIA.Comm
         public CommCmd GetReadSystemStatusCmd()
         {
             byte[] cmdBytes = GetReadSystemDataCmd(SystemCommProtocol.SystemParamAddr.systemStatus);
-            int cmdIndex = 0x29 + (systemModuleIndex << 16); // 0x29 is device status index
+            int cmdIndex = (int)SystemCommProtocol.SystemParamAddr.systemStatus + (systemModuleIndex << 16);
 			return new CommCmd(cmdBytes, cmdIndex, CmdType.ReadSystemStatus, 0, HeartbeatTimerInterval);
         }
 
@@ -174,7 +174,7 @@ namespace GARDENIA.Comm
             byte[] eqBuffer = EQ2ByteBuffer(eq);
             Array.Copy(eqBuffer, 0, cmdBytes, 6, eqBuffer.Length);
             GenCheckSum(cmdBytes);
-            int cmdIndex = (addr) + (eq.index << 8) + ((int)moduleIndex << 16);
+            int cmdIndex = (addr) + (eq.index << 8) + (moduleIndex << 16);
 			return new CommCmd(cmdBytes, cmdIndex, CmdType.Normal);
 		}
 
@@ -200,7 +200,7 @@ namespace GARDENIA.Comm
             cmdBytes[9] = (byte)(param.v >> 8 & 0xFF);
 
             GenCheckSum(cmdBytes);
-            int cmdIndex = (addr) + (index << 8) + ((int)moduleIndex << 16);
+            int cmdIndex = (addr) + (index << 8) + (moduleIndex << 16);
 			return new CommCmd(cmdBytes, cmdIndex, CmdType.Normal);
 		}       
 
@@ -250,7 +250,7 @@ namespace GARDENIA.Comm
         public CommCmd UpdateNonSysteModuleDataCmd(short moduleIndex, List<short> moduleData)
         {
             byte[] cmdBytes = GetWriteNonSysteModuleCmd(moduleIndex, moduleData);
-            int cmdIndex = cmdBytes[5] + ((int)moduleIndex << 16);
+            int cmdIndex = cmdBytes[5] + (moduleIndex << 16);
 			return new CommCmd(cmdBytes, cmdIndex, CmdType.Normal);
 		}
 
@@ -311,11 +311,9 @@ namespace GARDENIA.Comm
 
                 case (int)SystemCommProtocol.SystemParamAddr.systemPassword:
                     {
-                        byte[] passwordBytes = validData;
-                        if (passwordBytes.Length == 6)
+                        if (validData.Length == 6)
                         {
-                            string passwordString = SystemCommProtocol.PasswordDataDecode2Password(passwordBytes);
-                            system.systemPasswordInit = passwordString;
+                            system.systemPasswordInit = SystemCommProtocol.PasswordDataDecode2Password(validData);
                         }
                         else
                         {
@@ -326,11 +324,9 @@ namespace GARDENIA.Comm
 
                 case (int)SystemCommProtocol.SystemParamAddr.keyboardLockPassword:
                     {
-                        byte[] passwordBytes = validData;
-                        if (passwordBytes.Length == 4)
+                        if (validData.Length == 4)
                         {
-                            string passwordString = SystemCommProtocol.PasswordDataDecode2Password(passwordBytes);
-                            system.keyboardLockPasswordInit = passwordString;
+                            system.keyboardLockPasswordInit = SystemCommProtocol.PasswordDataDecode2Password(validData);
                         }
                         else
                         {
@@ -439,10 +435,9 @@ namespace GARDENIA.Comm
 
                 case (int)SystemCommProtocol.SystemParamAddr.printTestValue:
                     {
-                        byte[] testValueBytes = validData;
-                        if (testValueBytes.Length == 4)
+                        if (validData.Length == 4)
                         {
-                            Array.Copy(testValueBytes, system.deviceId, 4);
+                            Array.Copy(validData, system.deviceId, 4);
                         }
                         else
                         {
@@ -527,9 +522,7 @@ namespace GARDENIA.Comm
 
 		public bool ParseEffectorModelData(byte[] buffer, ref DeviceModel effectorModel, ref string errorMessage)
 		{
-			{
-				Debug.Assert(buffer != null);
-			}
+			Debug.Assert(buffer != null);
 
 			if (buffer.Length < ReadResponseMinLength
 				|| buffer[(int)DataFrame.CmdTypeIndex] != ReadCmd
@@ -616,8 +609,7 @@ namespace GARDENIA.Comm
 		private static float GetFloatAbsData(byte[] levelData, int startIndex)
 		{
 			Debug.Assert(levelData != null && levelData.Length >= startIndex + SystemLevelDataLength);
-			float data = Math.Abs(BitConverter.ToSingle(levelData, startIndex));
-			return data;
+			return Math.Abs(BitConverter.ToSingle(levelData, startIndex));
 		}
 
 		private static float GetFloatLevelData(float rawData)
@@ -687,9 +679,7 @@ namespace GARDENIA.Comm
 
 		public bool ParseDeviceActivationCodeData(byte[] buffer, SystemModuleBase system)
 		{
-			{
-				Debug.Assert(buffer != null);
-			}
+			Debug.Assert(buffer != null);
 
 			if (buffer.Length < ReadResponseMinLength
 				|| buffer[(int)DataFrame.CmdTypeIndex] != ReadCmd
@@ -775,7 +765,7 @@ namespace GARDENIA.Comm
 			switch (index)
 			{
 				case 0:
-					if (validData.Length == 20)
+					if (validData.Length == SystemCommProtocol.TextDataLength)
 					{
 						system.extendedFunctionData.custom_manufacturer = Encoding.ASCII.GetString(validData).TrimEnd('\0');
 					}
@@ -785,7 +775,7 @@ namespace GARDENIA.Comm
 					}
 					break;
 				case 1:
-					if (validData.Length == 20)
+					if (validData.Length == SystemCommProtocol.TextDataLength)
 					{
 						system.extendedFunctionData.custom_device_model = Encoding.ASCII.GetString(validData).TrimEnd('\0');
 					}
@@ -795,7 +785,7 @@ namespace GARDENIA.Comm
 					}
 					break;
 				case 2:
-					if (validData.Length == 20)
+					if (validData.Length == SystemCommProtocol.TextDataLength)
 					{
 						system.extendedFunctionData.custom_device_version = Encoding.ASCII.GetString(validData).TrimEnd('\0');
 					}
@@ -805,7 +795,7 @@ namespace GARDENIA.Comm
 					}
 					break;
 				case 3:
-					if (validData.Length == 20)
+					if (validData.Length == SystemCommProtocol.TextDataLength)
 					{
 						system.extendedFunctionData.custom_device_description = Encoding.ASCII.GetString(validData).TrimEnd('\0');
 					}
@@ -845,7 +835,7 @@ namespace GARDENIA.Comm
 
 			byte[] validData = GetSystemModuleData(buffer);
 
-			if (validData.Length != 20)
+			if (validData.Length != SystemCommProtocol.TextDataLength)
 			{
 				return false;
 			}
@@ -903,8 +893,8 @@ namespace GARDENIA.Comm
             cmdBytes[5] = 0x74;
             cmdBytes[6] = (byte)(enablelValue & 0xFF);
             cmdBytes[7] = (byte)(enablelValue >> 8 & 0xFF);
-            cmdBytes[8] = (byte)(0 & 0xFF);
-            cmdBytes[9] = (byte)(0 >> 8 & 0xFF);
+            cmdBytes[8] = 0;
+            cmdBytes[9] = 0;
 
             GenCheckSum(cmdBytes);
             return cmdBytes;
@@ -926,7 +916,7 @@ namespace GARDENIA.Comm
             int cmdLength = (int)DataFrame.ValidDataStartIndex + SingleDataSize + dataBytes.Length + 1;
             byte[] cmdBytes = GetWriteCmd(cmdLength);
             cmdBytes[4] = systemModuleIndex;
-            cmdBytes[5] = 117;
+            cmdBytes[5] = 0x75;
             cmdBytes[6] = (byte)(((short)efd) & 0xFF);
             cmdBytes[7] = (byte)(((short)efd) >> 8 & 0xFF);
 
@@ -954,7 +944,7 @@ namespace GARDENIA.Comm
         #region Save Device Mode
         public byte[] GetSaveDeviceModeCmd(short modeIndex, string modeName)
         {
-            int cmdLength = (int)DataFrame.ValidDataStartIndex + SingleDataSize + 20 + 1; // mode name data is 20 bytes
+            int cmdLength = (int)DataFrame.ValidDataStartIndex + SingleDataSize + SystemCommProtocol.TextDataLength + 1;
             byte[] cmdBytes = GetWriteCmd(cmdLength);
             cmdBytes[4] = systemModuleIndex;
             cmdBytes[5] = 1;
@@ -1042,7 +1032,7 @@ namespace GARDENIA.Comm
 		{
 			byte[] cmdBytes = GetReadCmd(ReadActivationCodeCmdLength);
 			cmdBytes[4] = systemModuleIndex;
-			cmdBytes[5] = 0x48;
+			cmdBytes[5] = (byte)SystemCommProtocol.SystemParamAddr.deviceActivationCode;
 			cmdBytes[6] = 0x34;
 			cmdBytes[7] = 0x12;
 			GenCheckSum(cmdBytes);
@@ -1082,7 +1072,7 @@ namespace GARDENIA.Comm
 		{
 			byte[] connectionCmd = GetWriteCmd(ConnectCmdLength);
 			connectionCmd[4] = systemModuleIndex;
-			connectionCmd[5] = 0x30;
+			connectionCmd[5] = ConnectionStateAddr;
 			connectionCmd[6] = (byte)flag;
 			connectionCmd[7] = 0;
 			GenCheckSum(connectionCmd);
@@ -1103,7 +1093,7 @@ namespace GARDENIA.Comm
 		/// <returns></returns>
 		protected static byte[] GetSystemModuleData(byte[] buffer)
 		{
-			if (buffer == null || buffer.Length < (int)ReadResponseMinLength || buffer[(int)DataFrame.CmdTypeIndex] != ReadCmd)
+			if (buffer == null || buffer.Length < ReadResponseMinLength || buffer[(int)DataFrame.CmdTypeIndex] != ReadCmd)
 			{
 				return null;
 			}
@@ -1117,14 +1107,14 @@ namespace GARDENIA.Comm
 			}
 
 			byte[] validData = new byte[validDataLength];
-			Array.Copy(buffer, (int)ValidDataStartIndex, validData, 0, validDataLength);
+			Array.Copy(buffer, ValidDataStartIndex, validData, 0, validDataLength);
 			return validData;
 
 		}
 
 		protected static byte[] GetReadResponsePayload(byte[] buffer)
 		{
-			if (buffer == null || buffer.Length < (int)ReadResponseMinLength || buffer[(int)DataFrame.CmdTypeIndex] != ReadCmd)
+			if (buffer == null || buffer.Length < ReadResponseMinLength || buffer[(int)DataFrame.CmdTypeIndex] != ReadCmd)
 			{
 				return null;
 			}
@@ -1138,7 +1128,7 @@ namespace GARDENIA.Comm
 			}
 
 			byte[] validData = new byte[validDataLength];
-			Array.Copy(buffer, (int)ValidDataStartIndex, validData, 0, validDataLength);
+			Array.Copy(buffer, ValidDataStartIndex, validData, 0, validDataLength);
 			return validData;
 
 		}
@@ -1414,19 +1404,17 @@ namespace GARDENIA.Comm
         protected static bool CheckReadResponseIsOk(byte[] byteArray)
         {
             Debug.Assert(byteArray != null);
-            List<byte> bytes = new List<byte>(byteArray);
-            byte[] dataArray = bytes.ToArray();
-            int length = dataArray.Length;
-            if (length >= (int)ReadResponseMinLength
-                && dataArray[(int)DataFrame.HeaderIndex] == Header)
+            int length = byteArray.Length;
+            if (length >= ReadResponseMinLength
+                && byteArray[(int)DataFrame.HeaderIndex] == Header)
             {
-                int cmdLength = dataArray[(int)DataFrame.LengthIndex] + 3;
+                int cmdLength = byteArray[(int)DataFrame.LengthIndex] + 3;
                 if (cmdLength <= length)
                 {
                     int checkByteIndex = cmdLength - 1;
-                    byte originalCs = dataArray[checkByteIndex];
+                    byte originalCs = byteArray[checkByteIndex];
                     byte[] cmdDataBytes = new byte[cmdLength];
-                    Array.Copy(dataArray, 0, cmdDataBytes, 0, cmdLength);
+                    Array.Copy(byteArray, 0, cmdDataBytes, 0, cmdLength);
                     byte checkedCs = CalcCheckSum(cmdDataBytes);
                     if (checkedCs == originalCs)
                     {
@@ -1446,7 +1434,7 @@ namespace GARDENIA.Comm
         {
             byte[] dataArray = bytes.ToArray();
             int length = dataArray.Length;
-            if (length >= (int)ReadResponseMinLength
+            if (length >= ReadResponseMinLength
                 && dataArray[(int)DataFrame.HeaderIndex] == Header)
             {
                 int cmdLength = dataArray[(int)DataFrame.LengthIndex] + 3;
@@ -1472,8 +1460,7 @@ namespace GARDENIA.Comm
                 sum += data[i];
             }
             byte sumByByte = (byte)(sum & 0xFF);
-            byte csByByte = (byte)(sumByByte ^ data[1]);
-            return csByByte;
+            return (byte)(sumByByte ^ data[1]);
         }
 #endregion
 
