@@ -87,7 +87,7 @@ namespace GARDENIA.Comm.KXComm
                     byte[] requestCmd = commProtocol.GetReadModuleCmd(module.moduleIndex);
                     // The reply is read from decryptedReceivedData right after this synchronous
                     // send, so nothing may run between the two.
-                    commSvc.SyncSendCmdAndRetransmission(requestCmd, 2048);
+                    commSvc.SyncSendCmdAndRetransmission(requestCmd, CommServiceBase.DefWaitTime);
                     if(!KXCommProtocol.ParseNonSystemModuleData(module.moduleIndex, commSvc.decryptedReceivedData, tempEffector))
                     {
                         LogHelper.WriteInfo("KXCommService.ParseNonSystemModuleData()... Module index: {0} Failed!",
@@ -111,7 +111,7 @@ namespace GARDENIA.Comm.KXComm
                 commSvc.UpdateCommProgress(String.Format(localization["comm.loadXModuleData"], tipText));
 
                 byte[] requestCmd = commProtocol.GetReadModuleCmd(module.moduleIndex);
-                commSvc.SyncSendCmdAndRetransmission(requestCmd, 2048);
+                commSvc.SyncSendCmdAndRetransmission(requestCmd, CommServiceBase.DefWaitTime);
                 if (!KXCommProtocol.ParseNonSystemModuleData(module.moduleIndex, commSvc.decryptedReceivedData,
                     tempEffector))
                 {
@@ -165,7 +165,7 @@ namespace GARDENIA.Comm.KXComm
                     return false;
 
                 // Each preset gets an equal share of progress; with 4 presets each share is 0.25.
-                float deviceModeWriteRatio = (float)1.0f / modeList.Count;//除以mode个数，占全部数据写入Mode组件的百分比
+                float deviceModeWriteRatio = 1.0f / modeList.Count;//除以mode个数，占全部数据写入Mode组件的百分比
                 // Presets are written from the last index down to 0, so the default slot 0 is
                 // written last, just before it is recalled.
                 for (int i = modeList.Count - 1; i >= 0; i--)
@@ -198,7 +198,7 @@ namespace GARDENIA.Comm.KXComm
                     // The list position is used as the device slot number; the progress text shows
                     // it one-based.
                     byte[] cmd = commProtocol.GetSaveDeviceModeCmd((Int16)i, deviceMode.modeName);
-                    commSvc.SyncSendCmdAndRetransmission(cmd, 2048);
+                    commSvc.SyncSendCmdAndRetransmission(cmd, CommServiceBase.DefWaitTime);
                     if (!CommProtocolBase.CheckWriteResponseIsOk(commSvc.recvBuffer))
                     {
                         commSvc.UpdateUploadDataFailedProgress();
@@ -251,7 +251,7 @@ namespace GARDENIA.Comm.KXComm
             byte[] requestCmd = commProtocol.GetReadCustomDeviceInfoEnable();
             commSvc.UpdateCommProgress(String.Format(localization["comm.loadSystemXData"],
                 localization["comm.isEnableCustomDeviceInfo"]));
-            commSvc.SyncSendCmdAndRetransmission(requestCmd, 2048);
+            commSvc.SyncSendCmdAndRetransmission(requestCmd, CommServiceBase.DefWaitTime);
             if (!commProtocol.ParseCustomDeviceInfoEnable(commSvc.decryptedReceivedData, system))
             {
                 LogHelper.WriteInfo("LoadSystemExtendedFunctionData()...ReadDeviceExtendedFunctionState...Failed!");
@@ -282,7 +282,7 @@ namespace GARDENIA.Comm.KXComm
             foreach (Int16 partName in part)
             {
                 byte[] requestCmd = commProtocol.GetReadDeviceExtendedFunctionData(partName);
-                commSvc.SyncSendCmdAndRetransmission(requestCmd, 2048);
+                commSvc.SyncSendCmdAndRetransmission(requestCmd, CommServiceBase.DefWaitTime);
                 if (!commProtocol.ParseSystemExtendedFunctionData(partName, commSvc.decryptedReceivedData, system))
                 {
                     LogHelper.WriteInfo("LoadSystemExtendedFunctionData()...ReadDeviceExtendedFunctionState...Failed!");
