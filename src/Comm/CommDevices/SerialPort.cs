@@ -114,9 +114,7 @@ namespace GARDENIA.Comm.CommDevices
         /// </summary>
         public void Recv()
         {
-            int buflen;
-
-            buflen = this.RecvBufferCount;
+            int buflen = this.RecvBufferCount;
             if (buflen > 0)
             {
                 LogHelper.WriteDebug("SerialPort.Recv()... Receive Data (Length: {0})", buflen);
@@ -238,9 +236,7 @@ namespace GARDENIA.Comm.CommDevices
         /// </summary>
         public static string[] GetOrderedPortName(string lastPort)
         {
-            string[] portList = GetValidPorts();
-
-            return portList;
+            return GetValidPorts();
         }
 
         // 默认串口通信参数

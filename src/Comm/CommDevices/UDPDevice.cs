@@ -70,7 +70,7 @@ namespace GARDENIA.Comm.CommDevices
                 return;
             }
 
-            byte[] dataGram = e.Datagram as byte[];
+            byte[] dataGram = e.Datagram;
             if (dataGram != null && dataGram.Length > 0)
             {
                 LogHelper.WriteDebug("UDPDevice.Recv()... Receive Data (Length: {0})", dataGram.Length);

@@ -35,7 +35,7 @@ namespace GARDENIA.Comm.Net
         /// Gets the remote address.
         /// </summary>
         /// <value>The address.</value>
-        public IPAddress Addresses
+        public IPAddress Address
         {
             get;
             private set;
@@ -72,12 +72,12 @@ namespace GARDENIA.Comm.Net
             _client.NoDelay = noDelay;
             // A value of 0, the default, means no send timeout.
             _client.SendTimeout = sendTimeout;
-            Addresses = remoteIPAddress;
+            Address = remoteIPAddress;
             Port = remotePort;
             // The TcpClient is passed as state, but the callback reads the _client field instead.
             // If Connect is called again before the callback runs, the callback works on the newer
             // client.
-            return _client.BeginConnect(Addresses, Port, HandleTcpServerConnected, _client);
+            return _client.BeginConnect(Address, Port, HandleTcpServerConnected, _client);
         }
 
         /// <summary>

@@ -47,9 +47,7 @@ namespace GARDENIA.Comm.Net
             //
             // Get port for local end point
             //
-            IPEndPoint localEndPoint;
-            localEndPoint = _client.Client.LocalEndPoint as IPEndPoint;
-            this.bindPort = localEndPoint.Port;
+            this.bindPort = ((IPEndPoint)_client.Client.LocalEndPoint).Port;
             _client.EnableBroadcast = true;
             _client.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Debug, true);
             // Starts the receive loop; each callback starts the next receive.
@@ -163,7 +161,7 @@ namespace GARDENIA.Comm.Net
             System.Diagnostics.Debug.Assert(datagram != null);
             if (_client != null)
             {
-                _client.BeginSend(datagram, datagram.Length, new IPEndPoint(IPAddress.Broadcast, (int)port),
+                _client.BeginSend(datagram, datagram.Length, new IPEndPoint(IPAddress.Broadcast, port),
                     new AsyncCallback(SendCallback), _client);
             }
         }
