@@ -348,16 +348,12 @@ namespace GARDENIA.Comm.FirmwareUpgrade
 
         public static byte[] GetReadMCUProgrammingParamsCmd()
         {
-            byte[] cmdBuffer = GetCmd(FUCommmand.ReadMCUProgrammingParams,
-                 0);
-            return cmdBuffer;
+            return GetCmd(FUCommmand.ReadMCUProgrammingParams, 0);
         }
 
         public static byte[] GetReadMCUUIDCmd()
         {
-            byte[] cmdBuffer = GetCmd(FUCommmand.ReadMCUUID,
-                 0);
-            return cmdBuffer;
+            return GetCmd(FUCommmand.ReadMCUUID, 0);
         }
 
         /// <summary>
@@ -380,8 +376,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
             // throw.
             byte[] responsePayLoad = new byte[datagramLength - 5];
             Array.Copy(bufferData, (int)CmdFrame.PayloadIndex, responsePayLoad, 0, responsePayLoad.Length);
-            FUResponse response = new FUResponse((FUCommmand)responseCmd, responsePayLoad);
-            return response;
+            return new FUResponse((FUCommmand)responseCmd, responsePayLoad);
         }
 
         /// <summary>
@@ -463,9 +458,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
 
         public static byte[] GetDSPEndDownloadCmd()
         {
-            byte[] cmdBuffer = GetCmd(FUCommmand.DSPEndDownload,
-                0);
-            return cmdBuffer;
+            return GetCmd(FUCommmand.DSPEndDownload, 0);
         }
 
         /// <summary>
@@ -536,16 +529,16 @@ namespace GARDENIA.Comm.FirmwareUpgrade
         /// </summary>
         private static UInt32 ParseUint32FromBuffer(byte[] buffer, ref int index)
         {
-            int tempIndex1 = index;
+            int start = index;
             index += 4;
-            return BitConverter.ToUInt32(buffer, tempIndex1);
+            return BitConverter.ToUInt32(buffer, start);
         }
 
         private static UInt64 ParseUint64FromBuffer(byte[] buffer, ref int index)
         {
-            int tempIndex1 = index;
+            int start = index;
             index += 8;
-            return BitConverter.ToUInt64(buffer, tempIndex1);
+            return BitConverter.ToUInt64(buffer, start);
         }
 
         /// <summary>

@@ -297,7 +297,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
                 }
             }
 
-            if (task.FileBuffer == null || info.Length < 4096)
+            if (task.FileBuffer == null || info.Length < Size4K)
             {
                 LogHelper.WriteInfo("CRC镜像文件 {0} 大小错误，不能小于4K！", info.Name);
                 return false;
@@ -334,16 +334,15 @@ namespace GARDENIA.Comm.FirmwareUpgrade
             // szSrcBin rounded up to whole 4 KB blocks, e.g. 10000 becomes 12288.
             int binLength = (int)(((baseInfo.szSrcBin + Size4K - 1) / Size4K) * Size4K);
             // Starts at 4096 because sector 0 is written last, after the loop.
-            int binWriteStartAddress = Size4K;
             int downloadLength = 0;
             // addr only moves in 4 KB steps from an aligned start, so the alignment and tail
             // checks below fail only if those constants change.
-            for (int addr = binWriteStartAddress; addr < binWriteStartAddress + binLength; )
+            for (int addr = BIN_WRITE_START_ADDRESS; addr < BIN_WRITE_START_ADDRESS + binLength; )
             {
                 LogHelper.WriteInfo("Write Flash Sector...地址：{0}", Utils.Uint32ToHexString((uint)addr));
                 if (((addr & 0xFFF) == 0))
                 {
-                    if (binWriteStartAddress + binLength - addr >= Size4K)
+                    if (BIN_WRITE_START_ADDRESS + binLength - addr >= Size4K)
                     {
                         LogHelper.WriteInfo("Write Flash Sector...地址:{0}，长度4k...",
                             Utils.Uint32ToHexString((uint)addr));
@@ -411,7 +410,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
             // is not used.
             int encodeDataLength = (task.FileBuffer.Length + Size4K - 1) / Size4K * Size4K;
             // 从bin文件的偏移0地址开始烧写
-            int fileDownloadAddress = BIN_WRITE_START_ADDRESS - BIN_WRITE_START_ADDRESS;
+            int fileDownloadAddress = 0;
             for (int fileDataAddress = BIN_WRITE_START_ADDRESS;
                 fileDataAddress < BIN_WRITE_START_ADDRESS + encodeDataLength;
                 )
@@ -482,7 +481,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
             dev.BaudRate = DownloadDataMCUBaudRate;
             if (!dev.Open())
             {
-                LogHelper.WriteInfo("更新波特率，打开端口：{0} 波特率：{1} 失败！", dev.portName, (int)dev.BaudRate);
+                LogHelper.WriteInfo("更新波特率，打开端口：{0} 波特率：{1} 失败！", dev.portName, dev.BaudRate);
                 return false;
             }
             dev.WaitResponse(CommWaitTimeUnit * 5);
@@ -505,7 +504,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
                 LogHelper.WriteInfo("设置波特率响应数据有误！");
                 return false;
             }
-            LogHelper.WriteInfo("设置波特率 {0} 成功！", (int)DownloadDataMCUBaudRate);
+            LogHelper.WriteInfo("设置波特率 {0} 成功！", DownloadDataMCUBaudRate);
 
             return true;
         }
@@ -564,8 +563,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
             LogHelper.WriteInfo("Check CRC...地址:{0}, 长度:{1}...", Utils.Uint32ToHexString(0), 
                 Utils.Uint32ToHexString(downloadLength));
 
-            uint binCRC = UInt32.MaxValue;
-            binCRC = CrcImageHelper.CheckCRC(binCRC, task.fileBuffer, 0, (int)downloadLength);
+            uint binCRC = CrcImageHelper.CheckCRC(UInt32.MaxValue, task.fileBuffer, 0, (int)downloadLength);
 
             Debug.Assert(fuDevice != null);
             fuDevice.SyncSend(
@@ -693,8 +691,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
             task.dspProgrammerDownloadParams.crcBinSize = ((baseInfo.szSrcBin + Size4K - 1) / Size4K) * Size4K;
             // CRC seed of all ones; the same seed and range are used in DSP_EndDownload, so both
             // values agree for the same image.
-            uint binCRC = UInt32.MaxValue;
-            task.dspProgrammerDownloadParams.binCrc = CrcImageHelper.CheckCRC(binCRC,
+            task.dspProgrammerDownloadParams.binCrc = CrcImageHelper.CheckCRC(UInt32.MaxValue,
                     task.FileBuffer, 0, (int)task.dspProgrammerDownloadParams.crcBinSize);
 
             fuDevice.SyncSend(

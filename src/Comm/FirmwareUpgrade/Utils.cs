@@ -141,7 +141,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
         /// </summary>
         public static bool CompareByteArray(byte[] data1, int index, byte[] data2)
         {
-            if (data1.Length >= (index + (int)data2.Length))
+            if (data1.Length >= (index + data2.Length))
             {
                 for (int i = 0; i < data2.Length; ++i)
                 {
