@@ -45,7 +45,7 @@ namespace GARDENIA.Core.DSP
                 // Angular frequency in radians per sample, 2π·f/fs. For example, 1000 Hz at a
                 // 48000 Hz sampling rate gives about 0.1309. It depends only on the sampling rate,
                 // which is readonly, so the list is built once per instance.
-                this.omegaList[i] = (6.2831853071795862 * FreqResp.keyFreqList[i]) / this.samplingRate;
+                this.omegaList[i] = (2 * PI * FreqResp.keyFreqList[i]) / this.samplingRate;
             }
         }
 
@@ -101,8 +101,8 @@ namespace GARDENIA.Core.DSP
             {
                 // Bass and treble shelving are folded into one biquad, so the tone control is
                 // evaluated like a single EQ band.
-                BiQuadFilter filter2 = BiQuadFilter.ToneControl(this.samplingRate, filter.freqBassCutoff, filter.boostBass, filter.freqTrebleCutoff, filter.boostTreble);
-                this.UpdateBiQuadFilterFreqResp(filter2, filter.freqResp);
+                BiQuadFilter biquad = BiQuadFilter.ToneControl(this.samplingRate, filter.freqBassCutoff, filter.boostBass, filter.freqTrebleCutoff, filter.boostTreble);
+                this.UpdateBiQuadFilterFreqResp(biquad, filter.freqResp);
             }
         }
 
@@ -120,22 +120,22 @@ namespace GARDENIA.Core.DSP
             }
             else if ((filter.type == FilterType.User12dB) || (filter.type == FilterType.User24dB))
             {
-                BiQuadFilter filter2 = null;
+                BiQuadFilter biquad = null;
                 // Only LowPass and HighPass design a biquad here; any other pass type leaves the
                 // response reset.
                 switch (filter.pFilterType)
                 {
                     case XPFilterType.LowPass:
-                        filter2 = BiQuadFilter.LowPass(this.samplingRate, filter.freq, filter.q);
+                        biquad = BiQuadFilter.LowPass(this.samplingRate, filter.freq, filter.q);
                         break;
 
                     case XPFilterType.HighPass:
-                        filter2 = BiQuadFilter.HighPass(this.samplingRate, filter.freq, filter.q);
+                        biquad = BiQuadFilter.HighPass(this.samplingRate, filter.freq, filter.q);
                         break;
                 }
-                if (filter2 != null)
+                if (biquad != null)
                 {
-                    this.UpdateBiQuadFilterFreqResp(filter2, filter.freqResp);
+                    this.UpdateBiQuadFilterFreqResp(biquad, filter.freqResp);
                     // The 24 dB type is two identical biquads in series. Cascading multiplies
                     // magnitudes, which in dB doubles the single-stage curve, so the magnitude is
                     // squared.
@@ -179,13 +179,13 @@ namespace GARDENIA.Core.DSP
                 double omega = this.omegaList[i];
                 // This is z^-1 evaluated on the unit circle, e^{-jω} = cos ω − j sin ω. The
                 // numerator and denominator below are polynomials in z^-1.
-                Complex complex = new Complex(Math.Cos(omega), -Math.Sin(omega));
-                Complex complex3 = complex * complex;
-                Complex complex4 = ((Complex) ((double) filter.b0)) + (((Complex) ((double) filter.b1)) * complex) + (((Complex) ((double) filter.b2)) * complex3);
-                Complex complex5 = ((Complex) ((double) filter.a0)) + (((Complex) ((double) filter.a1)) * complex) + (((Complex) ((double) filter.a2)) * complex3);
+                Complex z1 = new Complex(Math.Cos(omega), -Math.Sin(omega));
+                Complex z2 = z1 * z1;
+                Complex numerator = filter.b0 + (filter.b1 * z1) + (filter.b2 * z2);
+                Complex denominator = filter.a0 + (filter.a1 * z1) + (filter.a2 * z2);
                 // H(e^{jω}) = B/A. Only its magnitude is kept, so phase is discarded.
-                Complex complex6 = complex4 / complex5;
-                double magnitude = complex6.Magnitude;
+                Complex response = numerator / denominator;
+                double magnitude = response.Magnitude;
                 if (magnitude > ZeroMagnitudeThreshold)
                 {
                     freqResp.amps[i] = 20.0 * Math.Log10(magnitude);
@@ -194,7 +194,7 @@ namespace GARDENIA.Core.DSP
                 {
                     // Any magnitude below the threshold is pinned to the -320 dB floor, the same
                     // value as InfinitesimalAmpIndB.
-                    freqResp.amps[i] = -320.0;
+                    freqResp.amps[i] = InfinitesimalAmpIndB;
                 }
             }
         }
@@ -262,7 +262,7 @@ namespace GARDENIA.Core.DSP
                 FreqResp f = new FreqResp();
                 // Each of the n second-order stages gets k^(1/n), so the cascade's total gain is
                 // k. For example, an 8th-order type with 4 pole pairs gives each stage k^0.25.
-                FilterCoefficient coef = FilterCoefficientFactory.Create2ndOrderFilterCoefficient(cascadedStagesFilter.polePairs[i], Math.Pow(cascadedStagesFilter.k, 1.0 / ((double) cascadedStagesFilter.polePairs.Length)), filter.pFilterType, filter.freq, this.samplingRate);
+                FilterCoefficient coef = FilterCoefficientFactory.Create2ndOrderFilterCoefficient(cascadedStagesFilter.polePairs[i], Math.Pow(cascadedStagesFilter.k, 1.0 / cascadedStagesFilter.polePairs.Length), filter.pFilterType, filter.freq, this.samplingRate);
                 Debug.Assert(coef.order == 2);
                 this.UpdateSecondOrderFilterFreqResp(coef, f);
                 // Each stage's dB curve is summed into filter.freqResp. The result relies on the
@@ -281,12 +281,12 @@ namespace GARDENIA.Core.DSP
             for (int i = 0; i < this.omegaList.Length; i++)
             {
                 double omega = this.omegaList[i];
-                Complex complex = new Complex(Math.Cos(omega), -Math.Sin(omega));
-                Complex complex2 = ((Complex) ((double) coef.b[0])) + (((Complex) ((double) coef.b[1])) * complex);
-                Complex complex4 = ((Complex) ((double) coef.a[0])) + (((Complex) ((double) coef.a[1])) * complex);
-                Complex complex5 = complex2 / complex4;
+                Complex z1 = new Complex(Math.Cos(omega), -Math.Sin(omega));
+                Complex numerator = coef.b[0] + (coef.b[1] * z1);
+                Complex denominator = coef.a[0] + (coef.a[1] * z1);
+                Complex response = numerator / denominator;
                 // This path has no threshold, unlike the biquad path.
-                freqResp.amps[i] = 20.0 * Math.Log10(complex5.Magnitude);
+                freqResp.amps[i] = 20.0 * Math.Log10(response.Magnitude);
             }
         }
 
@@ -301,12 +301,12 @@ namespace GARDENIA.Core.DSP
             for (int i = 0; i < this.omegaList.Length; i++)
             {
                 double omega = this.omegaList[i];
-                Complex complex = new Complex(Math.Cos(omega), -Math.Sin(omega));
-                Complex complex3 = complex * complex;
-                Complex complex4 = ((Complex) ((double) coef.b[0])) + (((Complex) ((double) coef.b[1])) * complex) + (((Complex) ((double) coef.b[2])) * complex3);
-                Complex complex5 = ((Complex) ((double) coef.a[0])) + (((Complex) ((double) coef.a[1])) * complex) + (((Complex) ((double) coef.a[2])) * complex3);
-                Complex complex6 = complex4 / complex5;
-                freqResp.amps[i] = 20.0 * Math.Log10(complex6.Magnitude);
+                Complex z1 = new Complex(Math.Cos(omega), -Math.Sin(omega));
+                Complex z2 = z1 * z1;
+                Complex numerator = coef.b[0] + (coef.b[1] * z1) + (coef.b[2] * z2);
+                Complex denominator = coef.a[0] + (coef.a[1] * z1) + (coef.a[2] * z2);
+                Complex response = numerator / denominator;
+                freqResp.amps[i] = 20.0 * Math.Log10(response.Magnitude);
             }
         }
 
