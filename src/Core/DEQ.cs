@@ -39,7 +39,7 @@ namespace GARDENIA.Core
         {
             deqIsPass = new BoolParam();
             deqCM = new ShortParam(2);
-            threshold = new ShortParam(50);
+            threshold = new ShortParam(MXCompressor.MaxThreshold);
             // The attack, release and ratio defaults are the top indices of the compressor lookup
             // lists, so their ranges match MXCompressor.
             attack = new ShortParam(MXCompressor.MaxAttack);

@@ -29,7 +29,7 @@ namespace GARDENIA.Core
             level = new ShortParam(moduleIndex, levelAddress, maxLevel, dataChanged);
             phase = new BoolParam(moduleIndex, phaseAddress, dataChanged);
             // Phase starts at its maximum index 1, both here and in Reset.
-            phase.initV = (short)MaxPhaseIndex;
+            phase.initV = MaxPhaseIndex;
         }
 
         public void CopyFrom(Level other)
@@ -42,7 +42,7 @@ namespace GARDENIA.Core
             // Reset writes level.v directly but phase.initV; the two assignments go through
             // different paths.
             level.v = 0;
-            phase.initV = (short)MaxPhaseIndex;
+            phase.initV = MaxPhaseIndex;
 
         }
         #region String转换

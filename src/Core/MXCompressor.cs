@@ -34,9 +34,9 @@ namespace GARDENIA.Core
         {
             attack = new ShortParam(moduleIndex, address, MaxAttack, dataChanged);
             release = new ShortParam(moduleIndex, (byte)(address + 1), MaxRelease, dataChanged);
-            threshold = new ShortParam(moduleIndex, (byte)(address + 2), (short)50, dataChanged);
+            threshold = new ShortParam(moduleIndex, (byte)(address + 2), MaxThreshold, dataChanged);
             ratio = new ShortParam(moduleIndex, (byte)(address + 3), MaxRatio, dataChanged);
-            mode = new ShortParam(moduleIndex, (byte)(address + 4), (short)2, dataChanged);
+            mode = new ShortParam(moduleIndex, (byte)(address + 4), 2, dataChanged);
         }
 
         #region 公共属性

@@ -85,7 +85,7 @@ namespace GARDENIA.Core
                 // Rounds to the nearest whole dB, so -29.6 dB with base -30 gives index 0 and
                 // -29.4 dB gives 1; values below the base give index 0.
                 short value = (short)(Math.Round(d - thresholdBase, 0, MidpointRounding.AwayFromZero));
-                return Utils.ConstrainValue(value, (short)0, maxThreshold); ;
+                return Utils.ConstrainValue(value, (short)0, maxThreshold);
             }
             // -1 marks text that cannot be parsed; callers must test for it before using the
             // result as an index.
@@ -101,7 +101,7 @@ namespace GARDENIA.Core
             if (double.TryParse(str, out d))
             {
                 short value = (short)(Math.Round(d - thresholdBase, 0, MidpointRounding.AwayFromZero));
-                return Utils.ConstrainValue(value, (short)0, maxThreshold); ;
+                return Utils.ConstrainValue(value, (short)0, maxThreshold);
             }
             return -1;
         }
@@ -127,7 +127,7 @@ namespace GARDENIA.Core
                 }
 
                 short value = (short)(Math.Round(dB - thresholdBase, 1, MidpointRounding.AwayFromZero));
-                return Utils.ConstrainValue(value, (short)0, maxThreshold); ;
+                return Utils.ConstrainValue(value, (short)0, maxThreshold);
             }
             return -1;
         }
