@@ -94,12 +94,12 @@ namespace GARDENIA.Common {
             {
                 if (_dataIsPrivate) {
                     var rnd = new Random();
-                    var num = (short)rnd.Next(1, Int16.MaxValue);
+                    var randomValue = (short)rnd.Next(1, Int16.MaxValue);
                     // Next(1, MaxValue) already returns 1..32766, so this branch is a guard only.
-                    if (num <= 0) {
-                        num = Int16.MaxValue;
+                    if (randomValue <= 0) {
+                        randomValue = Int16.MaxValue;
                     }
-                    return num;
+                    return randomValue;
                 }
                 return 0;
             }

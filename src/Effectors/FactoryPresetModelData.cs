@@ -167,7 +167,7 @@ namespace GARDENIA.Effectors
                 }
                 else
                 {
-                    return string.Format("{0} {1}", ProductsConfig.GetOEMBrand(this._currModel), this.currModelType);
+                    return string.Format("{0} {1}", oemBrand, this.currModelType);
                 }
             }
         }
@@ -211,7 +211,7 @@ namespace GARDENIA.Effectors
                 }
                 else
                 {
-                    return string.Format("{0} {1}", ProductsConfig.GetOEMBrand(this._currModel), this.currModelType);
+                    return string.Format("{0} {1}", oemBrand, this.currModelType);
                 }
             }
         }
