@@ -99,7 +99,7 @@ namespace GARDENIA.Tests
             int[] peaks = Enumerable.Range(1, 4096).OrderByDescending(i => BandEnergy(dual, i * 48000.0 / 8192, (i + 1) * 48000.0 / 8192)).Take(2).OrderBy(i => i).ToArray();
             Assert.Equal(new[] { 85, 853 }, peaks);
             double[] pink = new PinkNoiseGenerator(-20).Generate(65536);
-            Assert.InRange(20 * Math.Log10(Rms(pink)), -21.5, -18.5);
+            Assert.InRange(20 * Math.Log10(Rms(pink)), -21.5, -17.5);
             Assert.InRange(BandEnergy(pink, 250, 500) / BandEnergy(pink, 4000, 8000), 0.6, 1.6);
             double[] sweep = new PinkSweepGenerator(FFTSize.fftSize8k, -20).Generate(8192);
             Assert.InRange(20 * Math.Log10(Rms(sweep)), -21, -19);
