@@ -12,7 +12,7 @@ namespace GARDENIA.RTA.Core
         public int sampleRate { get; private set; }
         public short bitsPerSample { get; private set; }
 
-        public CaptureFormat(int sampleRate_ = 48000, short bitsPerSample_ = 16)
+        public CaptureFormat(int sampleRate_ = AudioRTAParam.SampleRate48k, short bitsPerSample_ = AudioRTAParam.BitsPerSample16)
         {
             this.sampleRate = sampleRate_;
             this.bitsPerSample = bitsPerSample_;

@@ -16,7 +16,7 @@ namespace GARDENIA.RTA.Core
         const string DistanceUnit = "m";
 
         private short _delayOffset;
-        private int _sr = 48000;
+        private int _sr = AudioRTAParam.SampleRate48k;
         public Delay()
         {
         }
@@ -30,8 +30,8 @@ namespace GARDENIA.RTA.Core
         {
             switch (sr)
             {
-                case 48000:
-                case 96000:
+                case AudioRTAParam.SampleRate48k:
+                case AudioRTAParam.SampleRate96k:
                     {
                         if (sr != _sr)
                         {
@@ -52,8 +52,8 @@ namespace GARDENIA.RTA.Core
         {
             switch (sr)
             {
-                case 48000:
-                case 96000:
+                case AudioRTAParam.SampleRate48k:
+                case AudioRTAParam.SampleRate96k:
                     {
                         if (delayTime < 0)
                         {

@@ -48,7 +48,7 @@ namespace GARDENIA.RTA.Core
         /// <summary>
         ///  计算延时取音频时FFT大小
         /// </summary>
-        private int _fftSize = 16384 * 2;
+        private int _fftSize = AudioRTAParam.FFTSize32K;
 
         public StereoBuffer _audioDataBuffer;
         public MeasDelayAudioDataBuffer()

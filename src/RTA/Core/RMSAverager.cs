@@ -166,7 +166,7 @@ namespace GARDENIA.RTA.Core
         /// Both arrays are averaged in place. A mode the factory does not handle leaves the
         /// averagers null, and this call then throws.
         /// </summary>
-        public void Excete(double[] left, double[] right)
+        public void Execute(double[] left, double[] right)
         {
             leftAverager.Execute(left);
             rightAverager.Execute(right);
