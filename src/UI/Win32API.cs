@@ -180,7 +180,7 @@ namespace GARDENIA.UI
             if (control is ComboBox)
             {
                 // Set the cue banner on the Edit control portion of the combobox           
-                int result = SendMessage(GetComboBoxInfo(control).hwndItem, EM_SETCUEBANNER, 0, text);
+                SendMessage(GetComboBoxInfo(control).hwndItem, EM_SETCUEBANNER, 0, text);
 
 
 
@@ -188,7 +188,7 @@ namespace GARDENIA.UI
             else
             {
                 // Set the cue banner on the control
-                int result = SendMessage(control.Handle, EM_SETCUEBANNER, 0, text);
+                SendMessage(control.Handle, EM_SETCUEBANNER, 0, text);
             }
         }
 
