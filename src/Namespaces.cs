@@ -1,4 +1,4 @@
-// Namespaces that first-commit files import without using any type from them.
+// Namespaces that some files import without using any type from them.
 namespace GARDENIA.XMLData
 {
 }
