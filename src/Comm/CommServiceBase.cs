@@ -152,7 +152,7 @@ namespace GARDENIA.Comm
                 CloseDevice();
                 SetState(CommState.Idle);
             }
-            commEvent.NotifyObeserver(new CommProcessCompletedArgs(process, ok, ok ? null : failedMessage ?? localization["comm.noResponse"]));
+            commEvent.NotifyObserver(new CommProcessCompletedArgs(process, ok, ok ? null : failedMessage ?? localization["comm.noResponse"]));
         }
 
         private bool ConnectAndLoad(CommProcess process)
@@ -296,13 +296,13 @@ namespace GARDENIA.Comm
             {
                 LogHelper.WriteInfo(text);
             }
-            commEvent.NotifyObeserver(new CommProgressArgs(text, progress));
+            commEvent.NotifyObserver(new CommProgressArgs(text, progress));
         }
 
         public void UpdateCommSuccessProgress(float increase)
         {
             progress = Math.Min(1.0f, progress + increase);
-            commEvent.NotifyObeserver(new CommProgressArgs(progressText, progress));
+            commEvent.NotifyObserver(new CommProgressArgs(progressText, progress));
         }
 
         public void UpdateCommFailedProgress(bool isShowFailed)
@@ -310,7 +310,7 @@ namespace GARDENIA.Comm
             failedMessage = string.Format(localization["comm.failed"], progressText);
             if (isShowFailed)
             {
-                commEvent.NotifyObeserver(new CommProgressArgs(failedMessage, progress));
+                commEvent.NotifyObserver(new CommProgressArgs(failedMessage, progress));
             }
         }
 
@@ -471,7 +471,7 @@ namespace GARDENIA.Comm
         private void SetState(CommState state)
         {
             commState = state;
-            commEvent.NotifyObeserver(new CommStateChangedArgs(state));
+            commEvent.NotifyObserver(new CommStateChangedArgs(state));
         }
     }
 }

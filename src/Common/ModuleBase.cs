@@ -190,7 +190,7 @@ namespace GARDENIA.Common {
             {
                 eqGraphic.InitNormal();
                 eqGraphic.InitThumbnail();
-                eventBus.NotifyObeserver(new EQGraphicNeedToBeUpdatedArgs());
+                eventBus.NotifyObserver(new EQGraphicNeedToBeUpdatedArgs());
             }
         }
 
@@ -200,7 +200,7 @@ namespace GARDENIA.Common {
             isSecondaryModuleActivated = false;
             UpdateEQ(eq);
 
-            eventBus.NotifyObeserver(new EQGraphicNeedToBeUpdatedArgs());
+            eventBus.NotifyObserver(new EQGraphicNeedToBeUpdatedArgs());
         }
 
         public void UpdateDEQFromControlPanel(DEQ deq)
@@ -212,12 +212,12 @@ namespace GARDENIA.Common {
             eqGroup.UpdateEQFreqResp(deq);
             UpdateFreqResp();
             this.eqGraphic.UpdateEQ(deq);
-            eventBus.NotifyObeserver(new EQGraphicNeedToBeUpdatedArgs());
+            eventBus.NotifyObserver(new EQGraphicNeedToBeUpdatedArgs());
         }
 
         public void UpdateEQFromGraphicPanel(EQ eq) {
             UpdateEQ(eq);
-            eventBus.NotifyObeserver(new CurrEQChangedFromGraphicArgs());
+            eventBus.NotifyObserver(new CurrEQChangedFromGraphicArgs());
         }
 
         /// <summary>
@@ -232,7 +232,7 @@ namespace GARDENIA.Common {
 
         public void UpdateEQParam(EQ eq) {
             if (effectorEvent != null) {
-                effectorEvent.NotifyObeserver(new EQChangedArgs(moduleIndex, eq));
+                effectorEvent.NotifyObserver(new EQChangedArgs(moduleIndex, eq));
             }
         }
 
@@ -243,14 +243,14 @@ namespace GARDENIA.Common {
         public void UpdateAllEQParam() {
             if (effectorEvent != null && eqGroup != null) {
                 for (var i = eqGroup.eqBandCount - 1; i >= 0; i--) {
-                    effectorEvent.NotifyObeserver(new EQChangedArgs(moduleIndex, eqGroup.eqList[i]));
+                    effectorEvent.NotifyObserver(new EQChangedArgs(moduleIndex, eqGroup.eqList[i]));
                 }
             }
         }
 
         public void UpdateDEQParam(DEQ deq, DeqParamType type) {
             if (effectorEvent != null) {
-                effectorEvent.NotifyObeserver(new DEQParamChangedArgs(moduleIndex, deq, type));
+                effectorEvent.NotifyObserver(new DEQParamChangedArgs(moduleIndex, deq, type));
             }
         }
 
@@ -259,13 +259,13 @@ namespace GARDENIA.Common {
 
             activeItem = xpFilterType == XPFilterType.HighPass ? ActiveItem.HPF : ActiveItem.LPF;
 
-            eventBus.NotifyObeserver(new EQGraphicNeedToBeUpdatedArgs());
+            eventBus.NotifyObserver(new EQGraphicNeedToBeUpdatedArgs());
         }
 
         public void UpdateXPFFromGraphicPanel(XPFilterType xpFilterType, FilterElement filterElement)
         {
             UpdateXPFilter(xpFilterType, filterElement);
-            eventBus.NotifyObeserver(new XPFChangedFromGraphicArgs(xpFilterType, filterElement));
+            eventBus.NotifyObserver(new XPFChangedFromGraphicArgs(xpFilterType, filterElement));
         }
 
         public virtual void UpdateXPFilter(XPFilterType xpFilterType, FilterElement filterElement) {
@@ -289,11 +289,11 @@ namespace GARDENIA.Common {
             eqGroup.Reset();
             UpdateFreqResp();
             eqGraphic.UpdateEQGroup();
-            eventBus.NotifyObeserver(new EQGraphicNeedToBeUpdatedArgs());
+            eventBus.NotifyObserver(new EQGraphicNeedToBeUpdatedArgs());
 
             if (effectorEvent != null) {
                 for (var i = eqGroup.eqBandCount - 1; i >= 0; i--) {
-                    effectorEvent.NotifyObeserver(new EQChangedArgs(moduleIndex, eqGroup.eqList[i]));
+                    effectorEvent.NotifyObserver(new EQChangedArgs(moduleIndex, eqGroup.eqList[i]));
                 }
             }
         }
@@ -301,7 +301,7 @@ namespace GARDENIA.Common {
         public void UpdateEQGroup() {
             if (eqGroup != null && effectorEvent != null) {
                 for (var i = eqGroup.eqBandCount - 1; i >= 0; i--) {
-                    effectorEvent.NotifyObeserver(new EQChangedArgs(moduleIndex, eqGroup.eqList[i]));
+                    effectorEvent.NotifyObserver(new EQChangedArgs(moduleIndex, eqGroup.eqList[i]));
                 }
                 // After a full resend, the current band selection goes back to the first band.
                 eqGroup.currEQIndex = 0;
@@ -315,7 +315,7 @@ namespace GARDENIA.Common {
             {
                 eqGraphic.InitNormal();
                 eqGraphic.InitThumbnail();
-                eventBus.NotifyObeserver(new EQGraphicNeedToBeUpdatedArgs());
+                eventBus.NotifyObserver(new EQGraphicNeedToBeUpdatedArgs());
             }    
         }
 
@@ -325,12 +325,12 @@ namespace GARDENIA.Common {
             eqGroup.isBypassParam = isPass_;
             UpdateFreqResp();
             eqGraphic.UpdateFreqRespCurve();
-            eventBus.NotifyObeserver(new EQGraphicNeedToBeUpdatedArgs());
+            eventBus.NotifyObserver(new EQGraphicNeedToBeUpdatedArgs());
         }
 
         protected virtual void OnParamChanged(object sender, DataParamChangedArgs e) {
             if (effectorEvent != null) {
-                effectorEvent.NotifyObeserver(e);
+                effectorEvent.NotifyObserver(e);
             }
         }
 

@@ -19,7 +19,7 @@ namespace GARDENIA.Core
             handlers -= handler;
         }
 
-        public void NotifyObeserver(EventBusArgs e)
+        public void NotifyObserver(EventBusArgs e)
         {
             EventHandler<EventBusArgs> h = handlers;
             if (h != null)

@@ -318,13 +318,13 @@ namespace GARDENIA.UI {
                     if (mController.isConnected) {
                         if (DialogResult.OK == gtMessageBox.ShowMessage(FindForm(), string.Format(localization["panelSystem.dataBackupMgt.askForLoadAndOverwriteData"], loadDesc), "GARDENIA", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning)) {
                             LogHelper.WriteDebug("Fire Update Data Event()...");
-                            mainEventBus.NotifyObeserver(new UploadDataToDeviceArgs(tempModel));
+                            mainEventBus.NotifyObserver(new UploadDataToDeviceArgs(tempModel));
                         }
                     } else {
                         if (DialogResult.OK == gtMessageBox.ShowMessage(FindForm(), string.Format(localization["panelSystem.dataBackupMgt.askForContinueLoadingData"], loadDesc), "GARDENIA", MessageBoxButtons.OKCancel, MessageBoxIcon.Warning)) {
                             effectorModel.CopyFrom(tempModel, false);
                             effectorModel.InitFreqRespAndEQGraphic();
-                            mainEventBus.NotifyObeserver(new UpdateUIFromDataArgs());
+                            mainEventBus.NotifyObserver(new UpdateUIFromDataArgs());
                         }
                     }
                 }

@@ -107,13 +107,13 @@ namespace GARDENIA.UI
                 return false;
             }
             commSvc.PushCmd(commSvc.commProtocol.GetSaveDeviceModeCmd(modeIndex, modeName,
-                () => controllerEvent.NotifyObeserver(new EventBusArgs(EventType.StartSaveMode)),
+                () => controllerEvent.NotifyObserver(new EventBusArgs(EventType.StartSaveMode)),
                 () =>
                 {
                     SystemModuleBase system = currEffectorModel.system;
                     system.deviceModeList[modeIndex] = modeName;
                     system.deviceModeSaveIndex.initV = modeIndex;
-                    controllerEvent.NotifyObeserver(new EventBusArgs(EventType.SaveModeCompleted));
+                    controllerEvent.NotifyObserver(new EventBusArgs(EventType.SaveModeCompleted));
                 }));
             return true;
         }
@@ -183,7 +183,7 @@ namespace GARDENIA.UI
                     currEffectorModel.system.deviceModeList[i] = presetsBeingWritten[i].modeName;
                 }
             }
-            controllerEvent.NotifyObeserver(e);
+            controllerEvent.NotifyObserver(e);
         }
 
         /// <summary>
@@ -204,7 +204,7 @@ namespace GARDENIA.UI
             }
             else if (e.type == EventType.UpdateUIFromData)
             {
-                controllerEvent.NotifyObeserver(e);
+                controllerEvent.NotifyObserver(e);
             }
         }
 
@@ -218,7 +218,7 @@ namespace GARDENIA.UI
                 return false;
             }
             mEffectorModel.currModel = model;
-            controllerEvent.NotifyObeserver(new UpdateUIFromDataArgs());
+            controllerEvent.NotifyObserver(new UpdateUIFromDataArgs());
             return true;
         }
 

@@ -119,11 +119,11 @@ namespace GARDENIA.UI {
             if (src == MuteSource.Music) {
                 // A module without a mute setting announces nothing for that source.
                 if(systemModule.musicMute!=null)
-                    mainEventBus.NotifyObeserver(new OutputMuteChangedArgs(src, systemModule.musicMute.value));
+                    mainEventBus.NotifyObserver(new OutputMuteChangedArgs(src, systemModule.musicMute.value));
             }
             else if (src == MuteSource.Mic) {
                 if(systemModule.micMute!=null)
-                    mainEventBus.NotifyObeserver(new OutputMuteChangedArgs(src,systemModule.micMute.value));
+                    mainEventBus.NotifyObserver(new OutputMuteChangedArgs(src,systemModule.micMute.value));
             }
         }
         #endregion

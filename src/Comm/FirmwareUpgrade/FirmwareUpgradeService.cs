@@ -109,7 +109,7 @@ namespace GARDENIA.Comm.FirmwareUpgrade
                 
                 // Sent for every recognised or unrecognised process; an unknown process reports
                 // failure because rc is still false.
-                eventBus.NotifyObeserver(new FirmwareUpgradeCompletedArgs(args.firmwareUpgradeProcess, rc));
+                eventBus.NotifyObserver(new FirmwareUpgradeCompletedArgs(args.firmwareUpgradeProcess, rc));
             }
             catch (System.Exception ex)
             {
@@ -847,25 +847,25 @@ namespace GARDENIA.Comm.FirmwareUpgrade
         protected void OutputInfo(string format, params object[] arg)
         {
             string content = String.Format(format, arg);
-            eventBus.NotifyObeserver(new FirmwareUpgradeOutputArgs(content, false));
+            eventBus.NotifyObserver(new FirmwareUpgradeOutputArgs(content, false));
         }
 
         protected void OutputInfoLine(string format, params object[] arg)
         {
             string content = String.Format(format, arg) + System.Environment.NewLine;
-            eventBus.NotifyObeserver(new FirmwareUpgradeOutputArgs(content, false));
+            eventBus.NotifyObserver(new FirmwareUpgradeOutputArgs(content, false));
         }
 
         protected void OutputErrorInfo(string format, params object[] arg)
         {
             string content = String.Format(format, arg);
-            eventBus.NotifyObeserver(new FirmwareUpgradeOutputArgs(content, true));
+            eventBus.NotifyObserver(new FirmwareUpgradeOutputArgs(content, true));
         }
 
         protected void OutputErrorInfoLine(string format, params object[] arg)
         {
             string content = String.Format(format, arg) + System.Environment.NewLine;
-            eventBus.NotifyObeserver(new FirmwareUpgradeOutputArgs(content, true));
+            eventBus.NotifyObserver(new FirmwareUpgradeOutputArgs(content, true));
         }
         #endregion
     }

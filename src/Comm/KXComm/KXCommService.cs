@@ -38,17 +38,17 @@ namespace GARDENIA.Comm.KXComm
         {
             // Observers get the staging copy, not the bound effector, and decide what to copy from
             // it.
-            commSvc.commEvent.NotifyObeserver(new LoadDataCompletedArgs(commProcess, tempEffector));
+            commSvc.commEvent.NotifyObserver(new LoadDataCompletedArgs(commProcess, tempEffector));
         }
 
         public override void CallDeviceModeCompleted(CommProcess commProcess)
         {
-            commSvc.commEvent.NotifyObeserver(new CallDeviceModeCompletedArgs(commProcess, tempEffector));
+            commSvc.commEvent.NotifyObserver(new CallDeviceModeCompletedArgs(commProcess, tempEffector));
         }
 
         public override void UploadDataCompleted()
         {
-            commSvc.commEvent.NotifyObeserver(new UploadDataCompletedArgs(tempEffector));
+            commSvc.commEvent.NotifyObserver(new UploadDataCompletedArgs(tempEffector));
         }
 
         public override SystemModuleBase GetSystemModule()
@@ -240,7 +240,7 @@ namespace GARDENIA.Comm.KXComm
             // 获取系统数据并解析
             DeviceStatus dStatus = KXCommProtocol.ParseSystemStatusData(data);
             if (dStatus != null)
-                commSvc.commEvent.NotifyObeserver(new DeviceStatusLoadedArgs(dStatus));
+                commSvc.commEvent.NotifyObserver(new DeviceStatusLoadedArgs(dStatus));
             // Observers are notified only when parsing succeeded.
             return dStatus != null;
         }

@@ -134,7 +134,7 @@ namespace GARDENIA.Effectors.KX
             int index = Array.IndexOf(volumeParams, e.param);
             if (index >= 0)
             {
-                mainEvent.NotifyObeserver(new EventBusArgs(volumeEvents[index]));
+                mainEvent.NotifyObserver(new EventBusArgs(volumeEvents[index]));
             }
         }
     }
