@@ -139,7 +139,7 @@ namespace GARDENIA.Effectors
         /// Name used in saved data: Mellaria-brand KX models share "VKx", and OEM types get the
         /// brand put in front unless it is already there.
         /// </summary>
-        public string currModelSeralizeType
+        public string currModelSerializeType
         {
             get
             {
@@ -181,7 +181,7 @@ namespace GARDENIA.Effectors
         }
 
         /// <summary>
-        /// Same rule as currModelSeralizeType; the two must stay in step so preset folders match
+        /// Same rule as currModelSerializeType; the two must stay in step so preset folders match
         /// saved types.
         /// </summary>
         public string currModelPresetFolder
@@ -290,27 +290,27 @@ namespace GARDENIA.Effectors
             this.mEffectorModel = mEffectorModel_;
         }
 
-        public byte[] NextEffectorSeralizeToBinary(
+        public byte[] NextEffectorSerializeToBinary(
     GARDENIA.Common.EffectorModelBase effectorModel, Boolean isContainAllSystemData)
         {
-            return EffectorSeralizeToBinary(effectorModel, isContainAllSystemData, this.nextDeviceModel);
+            return EffectorSerializeToBinary(effectorModel, isContainAllSystemData, this.nextDeviceModel);
         }
 
-        public byte[] CurrEffectorSeralizeToBinary(
+        public byte[] CurrEffectorSerializeToBinary(
             GARDENIA.Common.EffectorModelBase effectorModel, Boolean isContainAllSystemData)
         {
-            return EffectorSeralizeToBinary(effectorModel, isContainAllSystemData, this.currDeviceModel);
+            return EffectorSerializeToBinary(effectorModel, isContainAllSystemData, this.currDeviceModel);
         }
 
         /// <summary>
         /// Writes the serialize type of the model it is called for. The as-casts give null on a
         /// family mismatch instead of throwing.
         /// </summary>
-        private byte[] EffectorSeralizeToBinary(
+        private byte[] EffectorSerializeToBinary(
             GARDENIA.Common.EffectorModelBase effectorModel, Boolean isContainAllSystemData, DeviceModel deviceModel)
         {
             Debug.Assert(effectorModel != null);
-            string effectorType = new BelreLioEffectorModel(deviceModel).currModelSeralizeType;
+            string effectorType = new BelreLioEffectorModel(deviceModel).currModelSerializeType;
 
             switch (deviceModel)
             {
@@ -343,14 +343,14 @@ namespace GARDENIA.Effectors
         /// <summary>
         /// Default false: system data is loaded only on request.
         /// </summary>
-        public GARDENIA.Common.EffectorModelBase DeseralizeToNextEffectorFromBuffer(byte[] buffer, Boolean isContainAllSystemData = false)
+        public GARDENIA.Common.EffectorModelBase DeserializeToNextEffectorFromBuffer(byte[] buffer, Boolean isContainAllSystemData = false)
         {
-            return DeseralizeToEffectorFromBuffer(buffer, isContainAllSystemData, this.nextDeviceModel);
+            return DeserializeToEffectorFromBuffer(buffer, isContainAllSystemData, this.nextDeviceModel);
         }
 
-        public GARDENIA.Common.EffectorModelBase DeseralizeToCurrEffectorFromBuffer(byte[] buffer, Boolean isContainAllSystemData = false)
+        public GARDENIA.Common.EffectorModelBase DeserializeToCurrEffectorFromBuffer(byte[] buffer, Boolean isContainAllSystemData = false)
         {
-            return DeseralizeToEffectorFromBuffer(buffer, isContainAllSystemData, this.currDeviceModel);
+            return DeserializeToEffectorFromBuffer(buffer, isContainAllSystemData, this.currDeviceModel);
         }
 
         /// <summary>
@@ -369,11 +369,11 @@ namespace GARDENIA.Effectors
         /// <summary>
         /// M_Audio goes to the KX loader, as it goes to the KX writer on save.
         /// </summary>
-        private GARDENIA.Common.EffectorModelBase DeseralizeToEffectorFromBuffer(
+        private GARDENIA.Common.EffectorModelBase DeserializeToEffectorFromBuffer(
             byte[] buffer, Boolean isContainAllSystemData, DeviceModel deviceModel)
         {
             Debug.Assert(buffer != null);
-            string effectorType = new BelreLioEffectorModel(deviceModel).currModelSeralizeType;
+            string effectorType = new BelreLioEffectorModel(deviceModel).currModelSerializeType;
 
             switch (deviceModel)
             {
@@ -406,7 +406,7 @@ namespace GARDENIA.Effectors
         /// <summary>
         /// Chooses the loader by family rather than by exact model, unlike the buffer path.
         /// </summary>
-        public GARDENIA.Common.EffectorModelBase DeseralizeToCurrEffectorFromFile(String filePath, Boolean isContainAllSystemData = false)
+        public GARDENIA.Common.EffectorModelBase DeserializeToCurrEffectorFromFile(String filePath, Boolean isContainAllSystemData = false)
         {
             MEffectorFamily currFamily = ProductsConfig.EffectorModelToFamily(this.currDeviceModel);
 

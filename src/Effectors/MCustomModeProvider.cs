@@ -16,8 +16,8 @@ namespace GARDENIA.Effectors {
         /// User presets are read from the file path again on every call, so a file that is moved or
         /// edited later changes the result.
         /// </summary>
-        public override EffectorModelBase Deseralize(MEffectorSeralizer effectorSeralizer) {
-            return effectorSeralizer.DeseralizeToCurrEffectorFromFile(path, false);
+        public override EffectorModelBase Deserialize(MEffectorSeralizer effectorSerializer) {
+            return effectorSerializer.DeserializeToCurrEffectorFromFile(path, false);
         }
 
         public override bool isCustomData {

@@ -15,7 +15,7 @@ namespace GARDENIA.Effectors {
 
         public string name { get; private set; }
 
-        public abstract EffectorModelBase Deseralize(MEffectorSeralizer effectorSeralizer);
+        public abstract EffectorModelBase Deserialize(MEffectorSeralizer effectorSerializer);
 
         /// <summary>
         /// True for user presets loaded from a file, false for factory presets built from a buffer.

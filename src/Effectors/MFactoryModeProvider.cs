@@ -12,8 +12,8 @@ namespace GARDENIA.Effectors {
         /// <summary>
         /// Factory presets are read from the byte buffer held in memory.
         /// </summary>
-        public override EffectorModelBase Deseralize(MEffectorSeralizer effectorSeralizer) {
-            return effectorSeralizer.DeseralizeToCurrEffectorFromBuffer(buffer, false);
+        public override EffectorModelBase Deserialize(MEffectorSeralizer effectorSerializer) {
+            return effectorSerializer.DeserializeToCurrEffectorFromBuffer(buffer, false);
         }
 
         private readonly byte[] buffer;

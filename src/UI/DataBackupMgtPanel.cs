@@ -244,7 +244,7 @@ namespace GARDENIA.UI {
                 bool containOldFile = oldMdpIndex >= 0;
 
                 try {
-                    mController.SeralizeCurrEffectorModelToFile(fileFullPath);
+                    mController.SerializeCurrEffectorModelToFile(fileFullPath);
                 } catch (Exception ex) {
                     gtMessageBox.ShowMessage(FindForm(), string.Format(localization["panelSystem.dataBackupMgt.failedToSaveFile"], ex.Message), "GARDENIA", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     return;
@@ -305,7 +305,7 @@ namespace GARDENIA.UI {
                     // The temp model is prepared before deserializing. A failure in either step is
                     // reported as a data error, and nothing is loaded.
                     effectorModel.InitTempModel();
-                    tempModel = mdp.Deseralize(mController.mEffectorSeralizer);
+                    tempModel = mdp.Deserialize(mController.mEffectorSerializer);
                 } catch (Exception) {
                     gtMessageBox.ShowMessage(FindForm(), localization["panelSystem.dataBackupMgt.failedToLoadDataAndFileDataError"], "GARDENIA", MessageBoxButtons.OK, MessageBoxIcon.Error);
                     return;
@@ -591,7 +591,7 @@ namespace GARDENIA.UI {
             try {
                 // Parse the dropped file into the current effector first. A file that fails to
                 // parse stops here, before anything is copied into the backup folder.
-                mController.mEffectorSeralizer.DeseralizeToCurrEffectorFromFile(path, false);
+                mController.mEffectorSerializer.DeserializeToCurrEffectorFromFile(path, false);
             } catch (Exception) {
                 gtMessageBox.ShowMessage(FindForm(), localization["panelSystem.dataBackupMgt.fileDataError"], "GARDENIA", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;

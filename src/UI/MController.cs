@@ -23,7 +23,7 @@ namespace GARDENIA.UI
         public readonly EventBus mainEvent;
         public readonly EventBus effectorEvent = new EventBus();
         public readonly BelreLioEffectorModel mEffectorModel;
-        public readonly MEffectorSeralizer mEffectorSeralizer;
+        public readonly MEffectorSeralizer mEffectorSerializer;
         public readonly CustomModeDataFileManager customModeDataFileManager;
         public readonly CommServiceBase commSvc = new CommServiceBase();
         public MEffector currEffector { get; private set; }
@@ -33,7 +33,7 @@ namespace GARDENIA.UI
         {
             mainEvent = mainEvent_;
             mEffectorModel = new BelreLioEffectorModel(ProductsConfig.BelreLioCorrespondingModel);
-            mEffectorSeralizer = new MEffectorSeralizer(mEffectorModel);
+            mEffectorSerializer = new MEffectorSeralizer(mEffectorModel);
             customModeDataFileManager = new CustomModeDataFileManager(AppDomain.CurrentDomain.BaseDirectory);
             KXEffectorModel model = new KXEffectorModel(effectorEvent, mainEvent);
             model.InitFreqRespAndEQGraphic();
@@ -127,9 +127,9 @@ namespace GARDENIA.UI
             return commSvc.StartProcess(CommProcess.EasyModeUploadMultiModeData, modeList);
         }
 
-        public void SeralizeCurrEffectorModelToFile(string filePath)
+        public void SerializeCurrEffectorModelToFile(string filePath)
         {
-            File.WriteAllBytes(filePath, currEffectorModel.Serialize(mEffectorModel.currModelSeralizeType));
+            File.WriteAllBytes(filePath, currEffectorModel.Serialize(mEffectorModel.currModelSerializeType));
         }
 
         /// <summary>

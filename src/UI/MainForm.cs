@@ -186,7 +186,7 @@ namespace GARDENIA.UI
             {
                 try
                 {
-                    modes.Add(new MDeviceMode(provider.Deseralize(mController.mEffectorSeralizer), provider.name));
+                    modes.Add(new MDeviceMode(provider.Deserialize(mController.mEffectorSerializer), provider.name));
                 }
                 catch (Exception ex)
                 {

@@ -181,7 +181,7 @@ namespace GARDENIA.Tests
             MFactoryModeProvider[] presets = DataBackupMgtPanel.GetFactoryModeProviderList(DeviceModel.K320);
             Assert.Equal(9, presets.Length);
             MEffectorSeralizer serializer = new MEffectorSeralizer(new BelreLioEffectorModel(DeviceModel.K320));
-            Assert.All(presets, p => Assert.IsType<KXEffectorModel>(p.Deseralize(serializer)));
+            Assert.All(presets, p => Assert.IsType<KXEffectorModel>(p.Deserialize(serializer)));
             Assert.Null(DataBackupMgtPanel.GetFactoryModeProviderList(DeviceModel.ELVIRA_ES5Ultra));
             Assert.True(controller.SwitchDeviceModel(DeviceModel.ELVIRA_ES5Pro));
             Assert.Equal("ELVIRA ES5 Pro", controller.mEffectorModel.currModelPresetFolder);

@@ -193,12 +193,12 @@ namespace GARDENIA.Tests
         {
             BelreLioEffectorModel model = new BelreLioEffectorModel(DeviceModel.K220);
             Assert.Equal("VKx", model.currModelPresetFolder);
-            Assert.Equal("VKx", model.currModelSeralizeType);
+            Assert.Equal("VKx", model.currModelSerializeType);
             model.currModel = DeviceModel.ELVIRA_ES5Pro;
             Assert.Equal("ELVIRA ES5 Pro", model.currModelPresetFolder);
-            Assert.True(MEffectorSeralizer.CheckVKxEffectorPresetModel(model.currModelSeralizeType));
+            Assert.True(MEffectorSeralizer.CheckVKxEffectorPresetModel(model.currModelSerializeType));
             model.currModel = DeviceModel.M_Audio;
-            Assert.Equal("M-Audio", model.currModelSeralizeType);
+            Assert.Equal("M-Audio", model.currModelSerializeType);
             Assert.Equal(MEffectorFamily.VX, ProductsConfig.EffectorModelToFamily(DeviceModel.V5));
             Assert.Equal(DeviceModel.K320, new BelreLioEffectorModel(DeviceModel.None).currModel);
         }
@@ -223,11 +223,11 @@ namespace GARDENIA.Tests
             MEffectorSeralizer serializer = new MEffectorSeralizer(model);
             KXEffectorModel edited = KXModelTests.EditedModel();
             model.nextModel = DeviceModel.ELVIRA_ES5Pro;
-            Assert.Contains("type=\"ELVIRA ES5 Pro\"", Encoding.UTF8.GetString(serializer.NextEffectorSeralizeToBinary(edited, false)));
+            Assert.Contains("type=\"ELVIRA ES5 Pro\"", Encoding.UTF8.GetString(serializer.NextEffectorSerializeToBinary(edited, false)));
             foreach (DeviceModel kx in new[] { DeviceModel.K320, DeviceModel.M_Audio, DeviceModel.VELTAVIA_GARDENIA })
             {
                 model.currModel = kx;
-                KXModelTests.AssertSameData(edited, (KXEffectorModel)serializer.DeseralizeToCurrEffectorFromBuffer(serializer.CurrEffectorSeralizeToBinary(edited, false)));
+                KXModelTests.AssertSameData(edited, (KXEffectorModel)serializer.DeserializeToCurrEffectorFromBuffer(serializer.CurrEffectorSerializeToBinary(edited, false)));
             }
         }
     }
