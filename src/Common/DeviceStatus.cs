@@ -16,8 +16,8 @@ namespace GARDENIA.Common
         /// </summary>
         public const int DeviceStatusOutputLimiterChannels = 5;/*$detail$本数值来源于输出通道数+其它输出来源压限数,具体含义,请联系相关技术人员*/
         public const int DeviceStatusOutputChannels = 8;/*$detail$本数值定义数据缓冲区域的长度,具体含义,请联系相关技术人员*/
-        public const int DeviceStatuMusicInputChannels = 2;/*$detail$本数值来源于音乐输入通道数,具体含义,请联系相关技术人员*/
-        public const int DeviceStatuMicInputChannels = 2;/*$detail$本数值来源于麦克风输入通道数,具体含义,请联系相关技术人员*/
+        public const int DeviceStatusMusicInputChannels = 2;/*$detail$本数值来源于音乐输入通道数,具体含义,请联系相关技术人员*/
+        public const int DeviceStatusMicInputChannels = 2;/*$detail$本数值来源于麦克风输入通道数,具体含义,请联系相关技术人员*/
         public const int DeviceStatusReservedDataLength = 4;/*$detail$本数值定义数据缓冲区域的长度,具体含义,请联系相关技术人员*/
         #endregion constant
 
@@ -30,13 +30,13 @@ namespace GARDENIA.Common
         /// <summary>
         /// Only indexes 0 to 3 are read by the properties below; index 4 has no accessor.
         /// </summary>
-        public double[] ouputLimiter = new double[DeviceStatusOutputLimiterChannels];//压限幅级数组
+        public double[] outputLimiter = new double[DeviceStatusOutputLimiterChannels];//压限幅级数组
         /// <summary>
         /// Only indexes 0 to 5 are read by the properties below.
         /// </summary>
         public double[] outputLevel = new double[DeviceStatusOutputChannels];/*$detail$左耳、右耳输出电平(dBFs)*/
-        public double[] musicInputLevel = new double[DeviceStatuMusicInputChannels];/*$detail$音乐输入的LeftRight通道的Level*/
-        public double[] micInputLevel = new double[DeviceStatuMicInputChannels];/*$detail$麦克风输入的AB通道的Level*/
+        public double[] musicInputLevel = new double[DeviceStatusMusicInputChannels];/*$detail$音乐输入的LeftRight通道的Level*/
+        public double[] micInputLevel = new double[DeviceStatusMicInputChannels];/*$detail$麦克风输入的AB通道的Level*/
         public double[] reserved = new double[DeviceStatusReservedDataLength];
         #endregion field
 
@@ -98,7 +98,7 @@ namespace GARDENIA.Common
         /// </summary>
         public double mainOutputLimiter
         {
-            get { return ouputLimiter[0]; }
+            get { return outputLimiter[0]; }
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace GARDENIA.Common
         /// </summary>
         public double aux1OutputLimiter
         {
-            get { return ouputLimiter[1]; }
+            get { return outputLimiter[1]; }
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace GARDENIA.Common
         /// </summary>
         public double aux2OutputLimiter
         {
-            get { return ouputLimiter[2];}
+            get { return outputLimiter[2];}
         }
 
         /// <summary>
@@ -154,7 +154,7 @@ namespace GARDENIA.Common
         /// </summary>
         public double surOutputLimiter
         {
-            get { return ouputLimiter[3]; }
+            get { return outputLimiter[3]; }
         }
         #endregion property
 

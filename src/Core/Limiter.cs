@@ -103,7 +103,7 @@ namespace GARDENIA.Core
 
         public class AutoModeHelper
         {
-            static readonly Dictionary<double, short> hpfFreqMapAttak = new Dictionary<double, short>()
+            static readonly Dictionary<double, short> hpfFreqMapAttack = new Dictionary<double, short>()
             {
                 { 31, 449},
                 { 63, 159},
@@ -124,7 +124,7 @@ namespace GARDENIA.Core
 
                 // This relies on the dictionary enumerating keys in insertion order, so the array
                 // is ascending from 31 to 32000.
-                double[] freqList = new List<double>(hpfFreqMapAttak.Keys).ToArray();
+                double[] freqList = new List<double>(hpfFreqMapAttack.Keys).ToArray();
                 short index = 0;
                 // Frequencies up to 31 Hz use the first entry; above that the next higher key is
                 // picked, so for example 100 Hz maps to 125 Hz and attack 79.
@@ -132,9 +132,9 @@ namespace GARDENIA.Core
                 {
                     index = (short)(DataUtils.FindIndexFromOrderedList(freq, freqList) + 1);
                 }
-                if (hpfFreqMapAttak.ContainsKey(freqList[index]))
+                if (hpfFreqMapAttack.ContainsKey(freqList[index]))
                 {
-                    return hpfFreqMapAttak[freqList[index]];
+                    return hpfFreqMapAttack[freqList[index]];
                 }
                 else
                 {

@@ -17,7 +17,7 @@ namespace GARDENIA.Comm.KXComm
     {
         public const byte EQAddr = 0x20;
         public const int StatusValueCount = 1 + DeviceStatus.DeviceStatusOutputLimiterChannels + DeviceStatus.DeviceStatusOutputChannels
-            + DeviceStatus.DeviceStatuMusicInputChannels + DeviceStatus.DeviceStatuMicInputChannels;
+            + DeviceStatus.DeviceStatusMusicInputChannels + DeviceStatus.DeviceStatusMicInputChannels;
 
         public static readonly Dictionary<byte, byte> eqAddrDict = new Dictionary<byte, byte>
         {
@@ -140,7 +140,7 @@ namespace GARDENIA.Comm.KXComm
             DeviceStatus status = new DeviceStatus();
             int index = 0;
             status.micCompressor = Get32Float(payload, index++);
-            foreach (double[] levels in new[] { status.ouputLimiter, status.outputLevel, status.musicInputLevel, status.micInputLevel })
+            foreach (double[] levels in new[] { status.outputLimiter, status.outputLevel, status.musicInputLevel, status.micInputLevel })
             {
                 for (int i = 0; i < levels.Length; i++)
                 {
