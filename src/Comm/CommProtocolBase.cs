@@ -208,11 +208,11 @@ namespace GARDENIA.Comm
 		/// Write password command
 		/// </summary>
 		/// <param name="addr"></param>
-		/// <param name="passowrd"></param>
+		/// <param name="password"></param>
 		/// <returns></returns>
-		public CommCmd GetWritePasswordCmd(byte addr, string passowrd)
+		public CommCmd GetWritePasswordCmd(byte addr, string password)
 		{
-			byte[] data = SystemCommProtocol.PassowrdEncode2PassowrdData(passowrd);
+			byte[] data = SystemCommProtocol.PasswordEncode2PasswordData(password);
 
 			int cmdLength = 6 + data.Length + 1; // first 6 with check sum 1
 
@@ -247,9 +247,9 @@ namespace GARDENIA.Comm
         /// <param name="moduleIndex"></param>
         /// <param name="moduleData"></param>
         /// <returns></returns>
-        public CommCmd UpdateNonSysteModuleDataCmd(short moduleIndex, List<short> moduleData)
+        public CommCmd UpdateNonSystemModuleDataCmd(short moduleIndex, List<short> moduleData)
         {
-            byte[] cmdBytes = GetWriteNonSysteModuleCmd(moduleIndex, moduleData);
+            byte[] cmdBytes = GetWriteNonSystemModuleCmd(moduleIndex, moduleData);
             int cmdIndex = cmdBytes[5] + (moduleIndex << 16);
 			return new CommCmd(cmdBytes, cmdIndex, CmdType.Normal);
 		}
@@ -868,7 +868,7 @@ namespace GARDENIA.Comm
         /// <param name="moduleIndex"></param>
         /// <param name="moduleData"></param>
         /// <returns></returns>
-        public byte[] GetWriteNonSysteModuleCmd(short moduleIndex, List<short> moduleData)
+        public byte[] GetWriteNonSystemModuleCmd(short moduleIndex, List<short> moduleData)
         {
             byte[] dataBytes = DataList2ByteList(moduleData);
             int cmdLength = (int)DataFrame.ValidDataStartIndex + ModuleIndexLength + dataBytes.Length + 1;

@@ -130,7 +130,7 @@ namespace GARDENIA.Comm
 
                 case CommProcess.ProModeUploadData:
                     commService.UpdateToBeUploadedData((EffectorModelBase)state);
-                    if (!commService.UploadNonSystemModuleData(process) || !UploadSysteModuleData(process, 1.0f))
+                    if (!commService.UploadNonSystemModuleData(process) || !UploadSystemModuleData(process, 1.0f))
                     {
                         return false;
                     }
@@ -270,7 +270,7 @@ namespace GARDENIA.Comm
             return true;
         }
 
-        public bool UploadSysteModuleData(CommProcess commProcess, float progressRatio)
+        public bool UploadSystemModuleData(CommProcess commProcess, float progressRatio)
         {
             SystemParamCommentValue[] values = commService.GetSystemParamsForUpload(commService.GetSystemModule());
             foreach (SystemParamCommentValue value in values)

@@ -76,7 +76,7 @@ namespace GARDENIA.Comm
             Description = 3
         }
 
-        public static byte[] PassowrdEncode2PassowrdData(string password)
+        public static byte[] PasswordEncode2PasswordData(string password)
         {
             return Encoding.ASCII.GetBytes(password ?? string.Empty);
         }

@@ -100,7 +100,7 @@ namespace GARDENIA.Comm.KXComm
                     
                     // Each module adds a fixed progress step for this process; unlisted processes
                     // add zero.
-                    commSvc.UpdateCommSuccessProgress(GetLoadNonSysteModuleDataProgressIncrease(commProcess));
+                    commSvc.UpdateCommSuccessProgress(GetLoadNonSystemModuleDataProgressIncrease(commProcess));
                 }
             }
             else if (commProcess == CommProcess.EasyModeConnectLoadData || commProcess == CommProcess.EasyModeCallDeviceMode)
@@ -121,7 +121,7 @@ namespace GARDENIA.Comm.KXComm
                     return false;
                 }
 
-                commSvc.UpdateCommSuccessProgress(GetLoadNonSysteModuleDataProgressIncrease(commProcess));
+                commSvc.UpdateCommSuccessProgress(GetLoadNonSystemModuleDataProgressIncrease(commProcess));
             }
             return true;
         }
@@ -137,7 +137,7 @@ namespace GARDENIA.Comm.KXComm
                 commSvc.UpdateCommProgress(String.Format(localization["comm.uploadXModuleData"], tipText));
 
                 List<Int16> dataBlock = KXCommProtocol.GetNonSystemModuleData(module.moduleIndex, tempEffector);
-                byte[] cmd = commProtocol.GetWriteNonSysteModuleCmd(module.moduleIndex, dataBlock);
+                byte[] cmd = commProtocol.GetWriteNonSystemModuleCmd(module.moduleIndex, dataBlock);
                 // Writes are checked against the raw recvBuffer, not the decrypted data that reads
                 // use.
                 commSvc.SyncSendCmdAndRetransmission(cmd, 6144);
@@ -148,7 +148,7 @@ namespace GARDENIA.Comm.KXComm
                 }
                 // progressRatio scales each step so that several presets share one progress bar; a
                 // single upload uses 1.0.
-                commSvc.UpdateCommSuccessProgress(GetUploadNonSysteModuleDataProgressIncrease(commProcess) * progressRatio);
+                commSvc.UpdateCommSuccessProgress(GetUploadNonSystemModuleDataProgressIncrease(commProcess) * progressRatio);
             }
 
             return true;
@@ -186,7 +186,7 @@ namespace GARDENIA.Comm.KXComm
 
                     // The system module is uploaded after the non-system modules and before the
                     // save command, so the save stores both.
-                    if (!commSvc.UploadSysteModuleData(CommProcess.EasyModeUploadMultiModeData, deviceModeWriteRatio))
+                    if (!commSvc.UploadSystemModuleData(CommProcess.EasyModeUploadMultiModeData, deviceModeWriteRatio))
                     {
                         commSvc.UpdateUploadDataFailedProgress();
                         commSvc.OnCommFailed();
@@ -356,7 +356,7 @@ namespace GARDENIA.Comm.KXComm
         /// These values are the progress fractions for each module read; unlisted processes add
         /// nothing.
         /// </summary>
-        protected float GetLoadNonSysteModuleDataProgressIncrease(CommProcess commProcess)
+        protected float GetLoadNonSystemModuleDataProgressIncrease(CommProcess commProcess)
         {
             switch (commProcess)
             {
@@ -377,7 +377,7 @@ namespace GARDENIA.Comm.KXComm
             }
         }
 
-        protected float GetUploadNonSysteModuleDataProgressIncrease(CommProcess commProcess)
+        protected float GetUploadNonSystemModuleDataProgressIncrease(CommProcess commProcess)
         {
             switch (commProcess)
             {
