@@ -52,10 +52,10 @@ namespace GARDENIA.UI.RTA
             this.rdoTrace2.Actived += Group_Actived;
             this.rdoTrace3.Actived += Group_Actived;
 
-            this.rdoTrace0.MouseHover += MouseHoveTrace;
-            this.rdoTrace1.MouseHover += MouseHoveTrace;
-            this.rdoTrace2.MouseHover += MouseHoveTrace;
-            this.rdoTrace3.MouseHover += MouseHoveTrace;
+            this.rdoTrace0.MouseHover += MouseHoverTrace;
+            this.rdoTrace1.MouseHover += MouseHoverTrace;
+            this.rdoTrace2.MouseHover += MouseHoverTrace;
+            this.rdoTrace3.MouseHover += MouseHoverTrace;
 
             this.rdoTrace0.MouseLeave += MouseLeaveTrace;
             this.rdoTrace1.MouseLeave += MouseLeaveTrace;
@@ -112,7 +112,7 @@ namespace GARDENIA.UI.RTA
 
         private ToolTip toolTip = new ToolTip();
 
-        private void MouseHoveTrace(object sender, EventArgs e)
+        private void MouseHoverTrace(object sender, EventArgs e)
         {
             RTARadio rdo = sender as RTARadio;
             // A sender that is none of the four slots would map to slot 0.
