@@ -360,10 +360,10 @@ namespace GARDENIA.UI.RTA
         {
             // Writes siblings' fields directly, so a cleared sibling raises no CheckedChanged of
             // its own.
-            Control ctllParet = this.Parent;
-            if (ctllParet != null && ctllParet.HasChildren)
+            Control ctrlParent = this.Parent;
+            if (ctrlParent != null && ctrlParent.HasChildren)
             {
-                foreach (Control ctl in ctllParet.Controls)
+                foreach (Control ctl in ctrlParent.Controls)
                 {
                     if (ctl != this && ctl is RTARadio)
                     {

@@ -562,7 +562,7 @@ namespace GARDENIA.UI.RTA
             this.chkBoxSwitch.Cursor = Cursors.Hand;
             this.chkBoxSwitch.isAutoCheck = true;
             this.chkBoxSwitch.isChecked = false;
-            this.chkBoxSwitch.isShowCheckedBackWhenDsiabled = false;
+            this.chkBoxSwitch.isShowCheckedBackWhenDisabled = false;
             this.chkBoxSwitch.isStretch = false;
             this.chkBoxSwitch.Location = new Point(0, 0);
             this.chkBoxSwitch.Name = "chkBoxSwitch";
