@@ -65,7 +65,7 @@ namespace GARDENIA.UI {
             // vScrollbar
             // 
             this.vScrollbar.BtnHeight = 18;
-            this.vScrollbar.ConerRadius = 2;
+            this.vScrollbar.CornerRadius = 2;
             this.vScrollbar.FillColor = System.Drawing.Color.FromArgb(64, 64, 64);
             this.vScrollbar.IsRadius = true;
             this.vScrollbar.IsShowRect = false;

@@ -27,7 +27,7 @@ namespace GARDENIA.UI
         }
 
         public int BtnHeight { get; set; }
-        public int ConerRadius { get; set; }
+        public int CornerRadius { get; set; }
         public Color FillColor { get; set; }
         public bool IsRadius { get; set; }
         public bool IsShowRect { get; set; }

@@ -115,7 +115,7 @@ namespace GARDENIA.UI
         /// A click toggles the state.
         /// </summary>
         public bool isAutoCheck { get; set; }
-        public bool isShowCheckedBackWhenDsiabled { get; set; }
+        public bool isShowCheckedBackWhenDisabled { get; set; }
 
         public bool isChecked
         {
@@ -140,7 +140,7 @@ namespace GARDENIA.UI
             {
                 if (!Enabled)
                 {
-                    return isChecked && isShowCheckedBackWhenDsiabled ? backPressed : backDisabled;
+                    return isChecked && isShowCheckedBackWhenDisabled ? backPressed : backDisabled;
                 }
                 return isChecked ? backPressed : base.currImage;
             }
