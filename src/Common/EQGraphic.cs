@@ -47,8 +47,8 @@ namespace GARDENIA.Common
         public static readonly float activeEQRadius = 10f;
         public static readonly float normalFilterRadius = 10f;
         public static readonly float activeFilterRadius = 11f;
-        public static readonly float lableYOffset = 1f;
-        public static readonly float activeLableYOffset = 12f;
+        public static readonly float labelYOffset = 1f;
+        public static readonly float activeLabelYOffset = 12f;
         public static readonly string hpfLabel = "HP";
         public static readonly string lpfLabel = "LP";
         public static readonly StringFormat pointLabelSf = new StringFormat();
@@ -99,7 +99,7 @@ namespace GARDENIA.Common
             activeLabelAboveSf.Alignment = StringAlignment.Center;
             if (OSVersionHelper.isWinXP())
             {
-                lableYOffset = 0;
+                labelYOffset = 0;
                 labelFont = new Font("Microsoft Sans Serif", 12F, FontStyle.Regular, GraphicsUnit.Pixel);
             }
         }
@@ -446,7 +446,7 @@ namespace GARDENIA.Common
 
             graphics.DrawString((index + 1).ToString(), labelFont, whiteBrush,
                                 point.center.X, 
-                                point.center.Y + lableYOffset,
+                                point.center.Y + labelYOffset,
                                 pointLabelSf);
         }
 
@@ -467,7 +467,7 @@ namespace GARDENIA.Common
 
             graphics.DrawString(filterLabel, labelFont, whiteBrush, 
                                 center.X, 
-                                center.Y + lableYOffset, 
+                                center.Y + labelYOffset, 
                                 pointLabelSf);
         }
 
@@ -504,7 +504,7 @@ namespace GARDENIA.Common
         void PaintHPFLabel(Graphics graphics)
         {
             Debug.Assert(_hpfPoint != null);
-            PointF pos = new PointF(_hpfPoint.center.X, _hpfPoint.center.Y - activeLableYOffset);
+            PointF pos = new PointF(_hpfPoint.center.X, _hpfPoint.center.Y - activeLabelYOffset);
 
             graphics.DrawString(module.hpf.label, labelFont, activeLabelBrush, pos.X, pos.Y, activeLabelAboveSf);
         }
@@ -512,7 +512,7 @@ namespace GARDENIA.Common
         void PaintLPFLabel(Graphics graphics)
         {
             Debug.Assert(_lpfPoint != null);
-            PointF pos = new PointF(_lpfPoint.center.X, _lpfPoint.center.Y - activeLableYOffset);
+            PointF pos = new PointF(_lpfPoint.center.X, _lpfPoint.center.Y - activeLabelYOffset);
             graphics.DrawString(module.lpf.label, labelFont, activeLabelBrush, pos, activeLabelAboveSf);
         }
 
@@ -524,9 +524,9 @@ namespace GARDENIA.Common
         {
             PointF location = eqPoints[(int)activeEQ.index].center;
             if (activeEQ.gainIndex < EQ.defGainIndex)
-                return new PointF(location.X, location.Y - activeLableYOffset);
+                return new PointF(location.X, location.Y - activeLabelYOffset);
             else
-                return new PointF(location.X, location.Y + activeLableYOffset);
+                return new PointF(location.X, location.Y + activeLabelYOffset);
         }
 
         public static StringFormat GetActiveEQLabelSf(EQ activeEQ)
