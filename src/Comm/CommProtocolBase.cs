@@ -40,7 +40,7 @@ namespace GARDENIA.Comm
 		protected const byte DefReadDataCmdLength = 9;
 		protected const byte DefWriteDataCmdLength = 9;
 
-		protected const byte BeforCmdLength = 3;
+		protected const byte BeforeCmdLength = 3;
 
 		protected const byte ReadSysCmdLength = 7;
 
@@ -886,13 +886,13 @@ namespace GARDENIA.Comm
 
         public byte[] GetWriteCustomDeviceInfoEnableCmd(bool enable)
         {
-            short enablelValue = DataConverter.Bool2Short(enable);
+            short enableValue = DataConverter.Bool2Short(enable);
             int length = (int)DataFrame.ValidDataStartIndex + SingleDataSize * 2 + 1;
             byte[] cmdBytes = GetWriteCmd(length);
             cmdBytes[4] = systemModuleIndex;
             cmdBytes[5] = 0x74;
-            cmdBytes[6] = (byte)(enablelValue & 0xFF);
-            cmdBytes[7] = (byte)(enablelValue >> 8 & 0xFF);
+            cmdBytes[6] = (byte)(enableValue & 0xFF);
+            cmdBytes[7] = (byte)(enableValue >> 8 & 0xFF);
             cmdBytes[8] = 0;
             cmdBytes[9] = 0;
 
@@ -1357,8 +1357,8 @@ namespace GARDENIA.Comm
 
         protected static void AppendZeros2DataBuffer(List<short> data, int length)
         {
-            short[] zereos = new short[length];
-            data.AddRange(zereos);
+            short[] zeros = new short[length];
+            data.AddRange(zeros);
         }
 
         /// <summary>
